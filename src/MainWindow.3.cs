@@ -1,0 +1,634 @@
+using System;
+using System.IO;
+using System.Diagnostics;
+using System.Windows.Forms;
+using Aspose.Words;
+using Aspose.Words.Saving;
+
+namespace DOCXMigrator
+{
+    public partial class MainWindow : System.Windows.Forms.Form
+    {
+        private static void InsertHeaderFooter(Paragraph sectionPara, Section section, HeaderFooterType headerFooterType)
+        {
+            HeaderFooter headerFooter = section.HeadersFooters[headerFooterType];
+            if (headerFooter == null)
+            {
+                headerFooter = new HeaderFooter(section.Document, headerFooterType);
+                section.HeadersFooters.Add(headerFooter);
+            }
+            Node node = headerFooter.AppendChild(sectionPara.Clone(true));
+        }
+        private void ConvertDoc2Pdf()
+        {
+            try
+            {
+                int intPos = strSourceDirectory.Length; ;
+                string strLstDir = string.Empty;
+                int intDirID = 0;
+                for (int index = 0; index < srcMboxFiles.Count; index++)
+                {
+                    try
+                    {
+                        if (cee30d62e0ce4e47677af38a13458962e) { break; }
+                        try
+                        {
+                            if (c5529f96d3b48925b49cb792a8a0ee218.Length == 0)
+                            {
+                                int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
+                                if (intPos11 != -1)
+                                {
+                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, intPos11);
+                                    intPos = strSourceDirectory.Length;
+                                }
+                                else
+                                {
+                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, 3);
+                                    intPos = strSourceDirectory.Length;
+                                }
+                            }
+                        }
+                        catch { }
+                        string strFileName = string.Empty;
+                        int intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
+
+                            c4edfa5a919cfb8656c82df5e2f592062 = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            string strLocalCurrentDir = c4edfa5a919cfb8656c82df5e2f592062;
+                            if (strLocalCurrentDir.Length > 40)
+                            {
+                                strLocalCurrentDir = strLocalCurrentDir.Remove(0, strLocalCurrentDir.Length - 40);
+                                strLocalCurrentDir = "..\\" + strLocalCurrentDir;
+                            }
+                            c4edfa5a919cfb8656c82df5e2f592062 = strLocalCurrentDir;
+                            intIndex = strFileName.ToString().LastIndexOf('.');
+                            if (intIndex != -1) strFileName = strFileName.ToString().Substring(0, intIndex);
+
+                        }
+                        string strNewRootDir = string.Empty;
+                        string strLstRoot = string.Empty;
+                        intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strLstRoot = strSourceDirectory.ToString().Substring(intIndex + 1);
+                            strNewRootDir = strLstRoot;
+                            try
+                            {
+                                strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text + "\\" + strNewRootDir;
+                                if (!Directory.Exists(strNewRootDir))
+                                {
+                                    DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                }
+                            }
+                            catch { }
+                        }
+                        else
+                            strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text;
+
+                        string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
+                        intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            while (intIndex != -1)
+                            {
+                                intIndex = strgsfg.IndexOf('\\');
+                                if (intIndex != -1)
+                                {
+                                    string strDir = strgsfg.Substring(0, intIndex);
+                                    if (!Directory.Exists(strNewRootDir + "\\" + strDir))
+                                    {
+                                        strNewRootDir = strNewRootDir + "\\" + strDir;
+                                        DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                    }
+                                    else
+                                        strNewRootDir = strNewRootDir + "\\" + strDir;
+
+                                    strgsfg = strgsfg.Remove(0, intIndex + 1);
+                                }
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        string strNewDir = string.Empty;
+                        intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strNewDir = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            if (strNewDir == strLstDir || strLstDir.Length == 0)
+                                intDirID++;
+                            else
+                                intDirID = 1;
+
+                            strLstDir = strNewDir;
+                        }
+                        else
+                            intDirID = index;
+                        ReadFolderStructure(intDirID, 2, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                    }
+                    catch { }
+                }
+                string strMessage = string.Empty;
+                if (cee30d62e0ce4e47677af38a13458962e)
+                    strMessage = "CANCELLED";
+                else
+                    strMessage = "COMPLETED";
+                strMessage = strMessage + "\n\n" + "Files are saved on " + cb1c9e516a5257f111ac123fe77a1d826.Text.Trim();
+
+                string strDest = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                showTaskbar();
+                DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                if (cd5a26f897182ce860e49ee5fa58f67fd)
+                {
+                    strMessage = "Conversion was stopped before all files were processed.";
+                    diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                }
+                if (Directory.Exists(strDest))
+                {
+                    Process.Start("explorer.exe", "\"" + strDest + "\"");
+                }
+            }
+            catch (Exception ex)
+            {
+                DialogResult dialogResult1 = MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void ConvertEML2PDF()
+        {
+            try
+            {
+                int intPos = strSourceDirectory.Length;
+                string strLstDir = string.Empty;
+                int intDirID = 0;
+                for (int index = 0; index < srcMboxFiles.Count; index++)
+                {
+                    try
+                    {
+                        if (cee30d62e0ce4e47677af38a13458962e) { break; }
+                        try
+                        {
+                            if (c5529f96d3b48925b49cb792a8a0ee218.Length == 0)
+                            {
+                                int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
+                                if (intPos11 != -1)
+                                {
+                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, intPos11);
+                                    intPos = strSourceDirectory.Length;
+                                }
+                                else
+                                {
+                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, 3);
+                                    intPos = strSourceDirectory.Length;
+                                }
+                            }
+                        }
+                        catch { }
+                        string strFileName = string.Empty;
+                        int intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
+
+                            c4edfa5a919cfb8656c82df5e2f592062 = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            string strLocalCurrentDir = c4edfa5a919cfb8656c82df5e2f592062;
+                            if (strLocalCurrentDir.Length > 40)
+                            {
+                                strLocalCurrentDir = strLocalCurrentDir.Remove(0, strLocalCurrentDir.Length - 40);
+                                strLocalCurrentDir = "..\\" + strLocalCurrentDir;
+                            }
+                            c4edfa5a919cfb8656c82df5e2f592062 = strLocalCurrentDir;
+                            intIndex = strFileName.ToString().LastIndexOf('.');
+                            if (intIndex != -1) strFileName = strFileName.ToString().Substring(0, intIndex);
+
+                        }
+                        string strNewRootDir = string.Empty;
+                        string strLstRoot = string.Empty;
+                        intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strLstRoot = strSourceDirectory.ToString().Substring(intIndex + 1);
+                            strNewRootDir = strLstRoot;
+                            try
+                            {
+                                strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text + "\\" + strNewRootDir;
+                                if (!Directory.Exists(strNewRootDir))
+                                {
+                                    DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                }
+                            }
+                            catch { }
+                        }
+                        else
+                            strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text;
+
+                        string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
+                        intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            while (intIndex != -1)
+                            {
+                                intIndex = strgsfg.IndexOf('\\');
+                                if (intIndex != -1)
+                                {
+                                    string strDir = strgsfg.Substring(0, intIndex);
+                                    if (!Directory.Exists(strNewRootDir + "\\" + strDir))
+                                    {
+                                        strNewRootDir = strNewRootDir + "\\" + strDir;
+                                        DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                    }
+                                    else
+                                        strNewRootDir = strNewRootDir + "\\" + strDir;
+
+                                    strgsfg = strgsfg.Remove(0, intIndex + 1);
+                                }
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        string strNewDir = string.Empty;
+                        intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strNewDir = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            if (strNewDir == strLstDir || strLstDir.Length == 0)
+                                intDirID++;
+                            else
+                                intDirID = 1;
+
+                            strLstDir = strNewDir;
+                        }
+                        else
+                            intDirID = index;
+                        ReadFolderStructure(intDirID, 1, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                    }
+                    catch { }
+                }
+                string strMessage = string.Empty;
+                if (cee30d62e0ce4e47677af38a13458962e)
+                    strMessage = "CANCELLED";
+                else
+                    strMessage = "COMPLETED";
+                strMessage = strMessage + "\n\n" + "Files are saved on " + cb1c9e516a5257f111ac123fe77a1d826.Text.Trim();
+
+                string strDest = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                showTaskbar();
+                TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                if (cd5a26f897182ce860e49ee5fa58f67fd)
+                {
+                    strMessage = "Conversion was stopped before all files were processed.";
+                    DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                }
+                if (Directory.Exists(strDest))
+                    Process.Start("explorer.exe", "\"" + strDest + "\"");
+            }
+            catch (Exception ex)
+            {
+                DialogResult dialogResult1 = MessageBox.Show(ex.Message);
+            }
+        }
+
+        private void ConvertMSG2PDF()
+        {
+            try
+            {
+                int intPos = strSourceDirectory.Length;
+                string strLstDir = string.Empty;
+                int intDirID = 0;
+                for (int index = 0; index < srcMboxFiles.Count; index++)
+                {
+                    try
+                    {
+                        if (cee30d62e0ce4e47677af38a13458962e) { break; }
+                        try
+                        {
+                            if (c5529f96d3b48925b49cb792a8a0ee218.Length == 0)
+                            {
+                                int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
+                                if (intPos11 != -1)
+                                {
+                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, intPos11);
+                                    intPos = strSourceDirectory.Length;
+                                }
+                                else
+                                {
+                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, 3);
+                                    intPos = strSourceDirectory.Length;
+                                }
+                            }
+                        }
+                        catch { }
+                        string strFileName = string.Empty;
+                        int intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
+
+                            c4edfa5a919cfb8656c82df5e2f592062 = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            string strLocalCurrentDir = c4edfa5a919cfb8656c82df5e2f592062;
+                            if (strLocalCurrentDir.Length > 40)
+                            {
+                                strLocalCurrentDir = strLocalCurrentDir.Remove(0, strLocalCurrentDir.Length - 40);
+                                strLocalCurrentDir = "..\\" + strLocalCurrentDir;
+                            }
+                            c4edfa5a919cfb8656c82df5e2f592062 = strLocalCurrentDir;
+                            intIndex = strFileName.ToString().LastIndexOf('.');
+                            if (intIndex != -1) strFileName = strFileName.ToString().Substring(0, intIndex);
+
+                        }
+                        string strNewRootDir = string.Empty;
+                        string strLstRoot = string.Empty;
+                        intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strLstRoot = strSourceDirectory.ToString().Substring(intIndex + 1);
+                            strNewRootDir = strLstRoot;
+                            try
+                            {
+                                strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text + "\\" + strNewRootDir;
+                                if (!Directory.Exists(strNewRootDir))
+                                {
+                                    DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                }
+                            }
+                            catch { }
+                        }
+                        else
+                            strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text;
+
+                        string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
+                        intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            while (intIndex != -1)
+                            {
+                                intIndex = strgsfg.IndexOf('\\');
+                                if (intIndex != -1)
+                                {
+                                    string strDir = strgsfg.Substring(0, intIndex);
+                                    if (!Directory.Exists(strNewRootDir + "\\" + strDir))
+                                    {
+                                        strNewRootDir = strNewRootDir + "\\" + strDir;
+                                        DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                    }
+                                    else
+                                        strNewRootDir = strNewRootDir + "\\" + strDir;
+
+                                    strgsfg = strgsfg.Remove(0, intIndex + 1);
+                                }
+                                else
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        string strNewDir = string.Empty;
+                        intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strNewDir = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            if (strNewDir == strLstDir || strLstDir.Length == 0)
+                                intDirID++;
+                            else
+                                intDirID = 1;
+
+                            strLstDir = strNewDir;
+                        }
+                        else
+                            intDirID = index;
+                        ReadFolderStructure(intDirID, c8f6b39d059fb5edbd8307a6815387391, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                    }
+                    catch { }
+                }
+                string strMessage = string.Empty;
+                if (cee30d62e0ce4e47677af38a13458962e)
+                    strMessage = "CANCELLED";
+                else
+                    strMessage = "COMPLETED";
+                strMessage = strMessage + "\n\n" + "Files are saved on " + cb1c9e516a5257f111ac123fe77a1d826.Text.Trim();
+
+                string strDest = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                showTaskbar();
+                DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                if (cd5a26f897182ce860e49ee5fa58f67fd)
+                {
+                    strMessage = "Conversion was stopped before all pages were processed.";
+                    diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                }
+                if (Directory.Exists(strDest))
+                {
+                    Process.Start("explorer.exe", "\"" + strDest + "\"");
+                }
+            }
+            catch (Exception ex)
+            {
+                DialogResult dialogResult1 = MessageBox.Show(ex.Message);
+            }
+        }
+        private string GetCurrentDirectory(string strTemp)
+        {
+            string newVal;
+            int index = strTemp.LastIndexOf("\\");
+            newVal = index != -1 ? strTemp.Substring(0, index) : strTemp;
+            return newVal;
+        }
+        private void MainWindow_Closing(object Sender1, FormClosingEventArgs e)
+        {
+            string strMessage;
+            MessageBoxButtons messageBoxButtons2;
+            try
+            {
+                if (c360c74617bb538fb31b767d46c26f890 != null)
+                {
+                    c360c74617bb538fb31b767d46c26f890.Suspend();
+                    strMessage = "Process is running. Click on Cancel button to halt it.";
+                    messageBoxButtons2 = MessageBoxButtons.OK;
+                    DialogResult dialogResult = MessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3, messageBoxButtons2, MessageBoxIcon.Exclamation);
+                    c360c74617bb538fb31b767d46c26f890.Resume();
+                    e.Cancel = true;
+                    return;
+                }
+                string strTemp1 = "Are you sure you want to close the application?";
+                MessageBoxButtons messageBoxButtons1 = MessageBoxButtons.YesNo;
+                DialogResult dialogResult1 = MessageBox.Show(strTemp1, cdb378be6ebf868ad9996f44391ca2bd3, messageBoxButtons1, MessageBoxIcon.Question);
+                if (dialogResult1 == DialogResult.Yes)
+                {
+                    Process.GetCurrentProcess().Kill();
+                }
+                else
+                {
+                    e.Cancel = true;
+                }
+            }
+            catch { }
+        }
+        private void label2_Click(object Sender, EventArgs e)
+        {
+        }
+        private void label3_Click(object Sender, EventArgs e)
+        {
+        }
+        private void label5_Click(object Sender, EventArgs e)
+        {
+        }
+        private void chkDesktop_CheckedChanged(Object eventSender, EventArgs eventArgs)
+        {
+            if (this.c4b6730e7b1855eda22303104d1fb13c4.Visible)
+            {
+                if (c4b6730e7b1855eda22303104d1fb13c4.Checked == true)
+                {
+                    int intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
+                    if (intIndex != -1)
+                    {
+                        cb1c9e516a5257f111ac123fe77a1d826.Text = strSourceDirectory.Substring(0, intIndex);
+                    }
+                    else
+                        cb1c9e516a5257f111ac123fe77a1d826.Text = strSourceDirectory;
+                    caf9ac7c9097b0c4aca89a0b660178e75 = "True";
+                    c05717224d49b205e49385ababc4e4d96.Enabled = false;
+                }
+                else
+                {
+                    string strDateTime = DateTime.Now.ToString("d-MMM-yyyy HH-mm-ss");
+                    string strDesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    strDesktopPath = strDesktopPath + "\\DOCXMigrator " + strDateTime;
+                    cb1c9e516a5257f111ac123fe77a1d826.Text = strDesktopPath;
+                    caf9ac7c9097b0c4aca89a0b660178e75 = "True";
+                    c05717224d49b205e49385ababc4e4d96.Enabled = true;
+                }
+            }
+        }
+        private void label1_Click(object Sender, EventArgs e)
+        {
+            try
+            {
+                if (File.Exists(@"c:\\WINDOWS\\system32\\rundll32.exe"))
+                {
+                    Process p = Process.Start(@"c:\\WINDOWS\\system32\\rundll32.exe", c07f299a329dde552e38133f12c658ccc);
+                    p.WaitForExit();
+                    bool blnRet1 = CheckReadOnlyExist();
+                    DeleteReadOnly();
+                }
+            }
+            catch { }
+        }
+
+        private void label4_Click(object Sender1, EventArgs e)
+        {
+            Process.Start(new ProcessStartInfo("http://www.vendor.example/"));
+        }
+        private void btnBrowse_Click(object Sender, EventArgs e)
+        {
+            try
+            {
+                DialogResult dialogResult = cec7e3d7a23c6ce37b1f0d0e29789b125.ShowDialog();
+                if (dialogResult != DialogResult.Cancel)
+                {
+                    c421c86b4946e97bedfb32b4ae8c9a578 = true;
+                    string[] strFileList = cec7e3d7a23c6ce37b1f0d0e29789b125.FileNames;
+                    int intCnt = strFileList.Length;
+                    if (intCnt > 0)
+                    {
+                        int intIndex = strFileList[0].ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            string strInputDir = strFileList[0].Substring(0, intIndex);
+                            cfffef64ae6c2684399873c9ba47cd814.Text = strInputDir;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+                c904dff00289a985b6c146ab7e29d9b41.Visible = false;
+            }
+        }
+
+        public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
+        {
+            this.ca7bb2cc072db714ded5ce5d7aa0199c4.Text = strSource + " Loading please wait...";
+            if (ce60b05829b28ddb15324ec8dc74b85b0.Nodes.Count == 0)
+            {
+                c538a09816f9f79bb5be2f45944844c92 = ce60b05829b28ddb15324ec8dc74b85b0.Nodes.Add(strSource, strSource, iImage, yImage);
+                ce60b05829b28ddb15324ec8dc74b85b0.SelectedNode = ce60b05829b28ddb15324ec8dc74b85b0.Nodes[0];
+                bool result1 = ce60b05829b28ddb15324ec8dc74b85b0.Focus();
+            } 
+            else
+            {
+                c538a09816f9f79bb5be2f45944844c92 = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+            }
+            ce60b05829b28ddb15324ec8dc74b85b0.ExpandAll();
+        }
+
+        private void ShowPath(string strPath2, TreeNode treeNode)
+        {
+            try
+            {
+                string strTemp = string.Empty;
+                string[] strPath13 = Directory.GetFiles(strPath2, "*.docx", SearchOption.TopDirectoryOnly);
+                for (int index = 0; index < strPath13.Length; index++)
+                {
+                    if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
+                    strTemp = strPath13[index];
+                    if (strTemp.ToLower().EndsWith(".docx") || strTemp.ToLower().EndsWith(".doc"))
+                    {
+                        string strFileName = string.Empty;
+                        int intIndex = strTemp.ToString().LastIndexOf('\\');
+                        if (intIndex != -1)
+                        {
+                            strFileName = strTemp.ToString().Substring(intIndex + 1);
+                        }
+
+                        ce60b05829b28ddb15324ec8dc74b85b0.Invoke(new Add(Add1), new object[] { treeNode, strFileName, 23, 23 });
+                        TreeNode nodeSourceDoc = c538a09816f9f79bb5be2f45944844c92;
+                    }
+                }
+                strTemp = String.Empty;
+                string[] strPath12 = Directory.GetDirectories(strPath2, "*.*", SearchOption.TopDirectoryOnly);
+                for (int index = 0; index < strPath12.Length; index++)
+                {
+                    if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
+                    strTemp = strPath12[index];
+                    string strDirName = string.Empty;
+                    int intIndex = strTemp.ToString().LastIndexOf('\\');
+                    if (intIndex != -1)
+                    {
+                        strDirName = strTemp.ToString().Substring(intIndex + 1);
+                    }
+
+                    try
+                    {
+                        string[] strFiles = Directory.GetFiles(strTemp, "*.docx", SearchOption.AllDirectories);
+                        if (strFiles.Length != 0)
+                        {
+                            bool blnWordFile = false;
+                            for (int i = 0; i < strFiles.Length; i++)
+                            {
+                                if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
+                                string strFile = strFiles[i];
+                                if (strFile.ToLower().EndsWith(".docx") || strFile.ToLower().EndsWith(".doc"))
+                                {
+                                    blnWordFile = true;
+                                    break;
+                                }
+                            }
+                            if (blnWordFile)
+                            {
+                                ce60b05829b28ddb15324ec8dc74b85b0.Invoke(new Add(Add1), new object[] { treeNode, strDirName, 2, 2 });
+                                TreeNode nodeSourceTemp = c538a09816f9f79bb5be2f45944844c92;
+                                ShowPath(strTemp, nodeSourceTemp);
+                            }
+                        }
+                    }
+                    catch { }
+                }
+            }
+            catch { }
+        }
+    }
+}
