@@ -62,7 +62,7 @@ namespace DOCXMigrator
         {
             try
             {
-                if (this.panelProcessing.InvokeRequired)
+                if (this.progressGroupBox.InvokeRequired)
                 {
                     ProcessCompleteDelegate pcDel = new ProcessCompleteDelegate(ProcessComplete);
                     object result = this.Invoke(pcDel, new object[] { });
@@ -70,17 +70,18 @@ namespace DOCXMigrator
                 else
                 {
                     //Hide the progress bar.
-                    btnClose.Enabled = true;
+                    processButton.Enabled = true;
                     this.progressBar.Visible = false;
-                    this.lblAddFolders.Visible = false;
-                    btnClose.Text = "Close";
+                    this.progressLabel.Visible = false;
+                    processButton.Text = "Close";
                     bClosing = false;
                     //Turn on the controls.
-                    cmbFolderOpts.Enabled = true;
-                    txtOutputPath.Enabled = true;
-                    btnBrowse.Enabled = true;
+                    modeComboBox.Enabled = true;
+                    pathTextBox.Enabled = true;
+                    migrateButton.Enabled = true;
                     //Clear the output path text box.
-                    txtOutputPath.Text = string.Empty;
+                    pathTextBox.Text = string.Empty;
+                    c360c74617bb538fb31b767d46c26f890 = null;
                 }
             }
             catch
@@ -94,21 +95,21 @@ namespace DOCXMigrator
         /// </summary>
         /// <param name="sender">Object that raisd the event.</param>
         /// <param name="e">Event args for the click event.</param>
-        private void btnBrowse_Click(object sender, System.EventArgs e)
+        private void OnMigrateBtnClick(object sender, System.EventArgs e)
         {
             string strDateTime;
             string strParentOutputFolderPath;
             DirectoryInfo info;
             if (m_conversionChoice != 7)
             {
-                if (saveFolderDlg.ShowDialog() == DialogResult.OK)
+                if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
                 {
                     //Create the parent folder.
                     strDateTime = System.DateTime.Now.ToString("yyyyMMdd HHmmss");
-                    strParentOutputFolderPath = saveFolderDlg.SelectedPath; ;
+                    strParentOutputFolderPath = folderBrowserDialog.SelectedPath; ;
                     strParentOutputFolderPath = strParentOutputFolderPath + "\\" + strDateTime;
                     info = System.IO.Directory.CreateDirectory(strParentOutputFolderPath);
-                    txtOutputPath.Text = strParentOutputFolderPath;
+                    pathTextBox.Text = strParentOutputFolderPath;
 
                     //Set the global vars.
                     strMessage = "Folder";
@@ -118,10 +119,10 @@ namespace DOCXMigrator
             {
                 strDateTime = System.DateTime.Now.ToString("yyyyMMdd HHmmss");
                 string strOutputFilePath = @"C:\mboxConversion_" + strDateTime;
-                saveFileDlgPST.FileName = strOutputFilePath;
-                if (saveFileDlgPST.ShowDialog() == DialogResult.OK)
+                saveFileDialog.FileName = strOutputFilePath;
+                if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    txtOutputPath.Text = saveFileDlgPST.FileName;
+                    pathTextBox.Text = saveFileDialog.FileName;
                     //Set the global vars.
                     strMessage = "File";
                 }
@@ -138,10 +139,10 @@ namespace DOCXMigrator
             m_iNameSelection = 0;
 
             //Set the folder name selection to folder name.
-            cmbFileNamingConv.SelectedIndex = 0;
+            serverComboBox.SelectedIndex = 0;
 
             //Select folder options to current folder
-            cmbFolderOpts.SelectedIndex = 0;
+            modeComboBox.SelectedIndex = 0;
 
             //Reset the conversion choice.
             m_conversionChoice = 0;
@@ -152,21 +153,21 @@ namespace DOCXMigrator
             strDateTime = System.DateTime.Now.ToString("yyyyMMdd HHmmss");
             strFolderPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
             strFolderPath = strFolderPath + "\\" + strDateTime;
-            txtOutputPath.Text = strFolderPath;
+            pathTextBox.Text = strFolderPath;
 
             if (m_retainFolderStructure)
             {
-                chkRetainStructure.Enabled = false;
-                lblNAVersion.Visible = true;
+                exchangeCheckBox.Enabled = false;
+                warningLabel.Visible = true;
             }
             else
             {
-                chkRetainStructure.Enabled = true;
-                lblNAVersion.Visible = false;
+                exchangeCheckBox.Enabled = true;
+                warningLabel.Visible = false;
             }
 
             //Set the initial recursion choice to false.
-            chkRetainStructure.Enabled = false;
+            exchangeCheckBox.Enabled = false;
             return true;
         }
 
@@ -298,8 +299,8 @@ namespace DOCXMigrator
             try
             {
                 //Create a new PersonalStorage object.
-                PersonalStorage pst = PersonalStorage.Create(txtOutputPath.Text.Trim(), FileFormatVersion.Unicode);
-                pst.Store.ChangeDisplayName(saveFileDlgPST.FileName);
+                PersonalStorage pst = PersonalStorage.Create(pathTextBox.Text.Trim(), FileFormatVersion.Unicode);
+                pst.Store.ChangeDisplayName(saveFileDialog.FileName);
 
                 int iPathLength = strSourceDirectory.Length;
                 string strOldFileName = string.Empty;
@@ -437,13 +438,13 @@ namespace DOCXMigrator
                 else
                     strMsg = "The operation has been completed.";
 
-                strMsg = strMsg + "\nThe specified MBOX messages are converted to: " + txtOutputPath.Text.Trim();
+                strMsg = strMsg + "\nThe specified MBOX messages are converted to: " + pathTextBox.Text.Trim();
 
                 string strOpenPath = string.Empty;
-                int indexPath = txtOutputPath.Text.LastIndexOf(@"\");
+                int indexPath = pathTextBox.Text.LastIndexOf(@"\");
                 if (indexPath != -1)
                 {
-                    strOpenPath = txtOutputPath.Text.Substring(0);
+                    strOpenPath = pathTextBox.Text.Substring(0);
                     strOpenPath = strOpenPath.Remove(indexPath + 1);
                 }
 

@@ -9,7 +9,7 @@ namespace DOCXMigrator
 {
     public partial class MainWindow : System.Windows.Forms.Form
     {
-        private static void InsertHeaderFooter(Paragraph sectionPara, Section section, HeaderFooterType headerFooterType)
+        private static void InsertWatermarkIntoHeader(Paragraph sectionPara, Section section, HeaderFooterType headerFooterType)
         {
             HeaderFooter headerFooter = section.HeadersFooters[headerFooterType];
             if (headerFooter == null)
@@ -30,10 +30,10 @@ namespace DOCXMigrator
                 {
                     try
                     {
-                        if (cee30d62e0ce4e47677af38a13458962e) { break; }
+                        if (bClosing) { break; }
                         try
                         {
-                            if (c5529f96d3b48925b49cb792a8a0ee218.Length == 0)
+                            if (strFolderNameForSkip.Length == 0)
                             {
                                 int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
                                 if (intPos11 != -1)
@@ -55,14 +55,14 @@ namespace DOCXMigrator
                         {
                             strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
 
-                            c4edfa5a919cfb8656c82df5e2f592062 = srcMboxFiles[index].ToString().Substring(0, intIndex);
-                            string strLocalCurrentDir = c4edfa5a919cfb8656c82df5e2f592062;
+                            strParentDirectoryPath = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            string strLocalCurrentDir = strParentDirectoryPath;
                             if (strLocalCurrentDir.Length > 40)
                             {
                                 strLocalCurrentDir = strLocalCurrentDir.Remove(0, strLocalCurrentDir.Length - 40);
                                 strLocalCurrentDir = "..\\" + strLocalCurrentDir;
                             }
-                            c4edfa5a919cfb8656c82df5e2f592062 = strLocalCurrentDir;
+                            strParentDirectoryPath = strLocalCurrentDir;
                             intIndex = strFileName.ToString().LastIndexOf('.');
                             if (intIndex != -1) strFileName = strFileName.ToString().Substring(0, intIndex);
 
@@ -76,7 +76,7 @@ namespace DOCXMigrator
                             strNewRootDir = strLstRoot;
                             try
                             {
-                                strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text + "\\" + strNewRootDir;
+                                strNewRootDir = pathTextBox.Text + "\\" + strNewRootDir;
                                 if (!Directory.Exists(strNewRootDir))
                                 {
                                     DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
@@ -85,7 +85,7 @@ namespace DOCXMigrator
                             catch { }
                         }
                         else
-                            strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                            strNewRootDir = pathTextBox.Text;
 
                         string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
@@ -132,19 +132,19 @@ namespace DOCXMigrator
                     catch { }
                 }
                 string strMessage = string.Empty;
-                if (cee30d62e0ce4e47677af38a13458962e)
+                if (bClosing)
                     strMessage = "CANCELLED";
                 else
                     strMessage = "COMPLETED";
-                strMessage = strMessage + "\n\n" + "Files are saved on " + cb1c9e516a5257f111ac123fe77a1d826.Text.Trim();
+                strMessage = strMessage + "\n\n" + "Files are saved on " + pathTextBox.Text.Trim();
 
-                string strDest = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                string strDest = pathTextBox.Text;
                 showTaskbar();
-                DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
                 if (cd5a26f897182ce860e49ee5fa58f67fd)
                 {
                     strMessage = "Conversion was stopped before all files were processed.";
-                    diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                    diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
                 }
                 if (Directory.Exists(strDest))
                 {
@@ -168,10 +168,10 @@ namespace DOCXMigrator
                 {
                     try
                     {
-                        if (cee30d62e0ce4e47677af38a13458962e) { break; }
+                        if (bClosing) { break; }
                         try
                         {
-                            if (c5529f96d3b48925b49cb792a8a0ee218.Length == 0)
+                            if (strFolderNameForSkip.Length == 0)
                             {
                                 int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
                                 if (intPos11 != -1)
@@ -193,14 +193,14 @@ namespace DOCXMigrator
                         {
                             strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
 
-                            c4edfa5a919cfb8656c82df5e2f592062 = srcMboxFiles[index].ToString().Substring(0, intIndex);
-                            string strLocalCurrentDir = c4edfa5a919cfb8656c82df5e2f592062;
+                            strParentDirectoryPath = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            string strLocalCurrentDir = strParentDirectoryPath;
                             if (strLocalCurrentDir.Length > 40)
                             {
                                 strLocalCurrentDir = strLocalCurrentDir.Remove(0, strLocalCurrentDir.Length - 40);
                                 strLocalCurrentDir = "..\\" + strLocalCurrentDir;
                             }
-                            c4edfa5a919cfb8656c82df5e2f592062 = strLocalCurrentDir;
+                            strParentDirectoryPath = strLocalCurrentDir;
                             intIndex = strFileName.ToString().LastIndexOf('.');
                             if (intIndex != -1) strFileName = strFileName.ToString().Substring(0, intIndex);
 
@@ -214,7 +214,7 @@ namespace DOCXMigrator
                             strNewRootDir = strLstRoot;
                             try
                             {
-                                strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text + "\\" + strNewRootDir;
+                                strNewRootDir = pathTextBox.Text + "\\" + strNewRootDir;
                                 if (!Directory.Exists(strNewRootDir))
                                 {
                                     DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
@@ -223,7 +223,7 @@ namespace DOCXMigrator
                             catch { }
                         }
                         else
-                            strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                            strNewRootDir = pathTextBox.Text;
 
                         string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
@@ -270,19 +270,19 @@ namespace DOCXMigrator
                     catch { }
                 }
                 string strMessage = string.Empty;
-                if (cee30d62e0ce4e47677af38a13458962e)
+                if (bClosing)
                     strMessage = "CANCELLED";
                 else
                     strMessage = "COMPLETED";
-                strMessage = strMessage + "\n\n" + "Files are saved on " + cb1c9e516a5257f111ac123fe77a1d826.Text.Trim();
+                strMessage = strMessage + "\n\n" + "Files are saved on " + pathTextBox.Text.Trim();
 
-                string strDest = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                string strDest = pathTextBox.Text;
                 showTaskbar();
-                TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                TopMostMessageBox.Show(strMessage, strCaption);
                 if (cd5a26f897182ce860e49ee5fa58f67fd)
                 {
                     strMessage = "Conversion was stopped before all files were processed.";
-                    DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                    DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
                 }
                 if (Directory.Exists(strDest))
                     Process.Start("explorer.exe", "\"" + strDest + "\"");
@@ -304,10 +304,10 @@ namespace DOCXMigrator
                 {
                     try
                     {
-                        if (cee30d62e0ce4e47677af38a13458962e) { break; }
+                        if (bClosing) { break; }
                         try
                         {
-                            if (c5529f96d3b48925b49cb792a8a0ee218.Length == 0)
+                            if (strFolderNameForSkip.Length == 0)
                             {
                                 int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
                                 if (intPos11 != -1)
@@ -329,14 +329,14 @@ namespace DOCXMigrator
                         {
                             strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
 
-                            c4edfa5a919cfb8656c82df5e2f592062 = srcMboxFiles[index].ToString().Substring(0, intIndex);
-                            string strLocalCurrentDir = c4edfa5a919cfb8656c82df5e2f592062;
+                            strParentDirectoryPath = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            string strLocalCurrentDir = strParentDirectoryPath;
                             if (strLocalCurrentDir.Length > 40)
                             {
                                 strLocalCurrentDir = strLocalCurrentDir.Remove(0, strLocalCurrentDir.Length - 40);
                                 strLocalCurrentDir = "..\\" + strLocalCurrentDir;
                             }
-                            c4edfa5a919cfb8656c82df5e2f592062 = strLocalCurrentDir;
+                            strParentDirectoryPath = strLocalCurrentDir;
                             intIndex = strFileName.ToString().LastIndexOf('.');
                             if (intIndex != -1) strFileName = strFileName.ToString().Substring(0, intIndex);
 
@@ -350,7 +350,7 @@ namespace DOCXMigrator
                             strNewRootDir = strLstRoot;
                             try
                             {
-                                strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text + "\\" + strNewRootDir;
+                                strNewRootDir = pathTextBox.Text + "\\" + strNewRootDir;
                                 if (!Directory.Exists(strNewRootDir))
                                 {
                                     DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
@@ -359,7 +359,7 @@ namespace DOCXMigrator
                             catch { }
                         }
                         else
-                            strNewRootDir = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                            strNewRootDir = pathTextBox.Text;
 
                         string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
@@ -401,24 +401,24 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ReadFolderStructure(intDirID, c8f6b39d059fb5edbd8307a6815387391, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ReadFolderStructure(intDirID, m_conversionChoice, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
                     catch { }
                 }
                 string strMessage = string.Empty;
-                if (cee30d62e0ce4e47677af38a13458962e)
+                if (bClosing)
                     strMessage = "CANCELLED";
                 else
                     strMessage = "COMPLETED";
-                strMessage = strMessage + "\n\n" + "Files are saved on " + cb1c9e516a5257f111ac123fe77a1d826.Text.Trim();
+                strMessage = strMessage + "\n\n" + "Files are saved on " + pathTextBox.Text.Trim();
 
-                string strDest = cb1c9e516a5257f111ac123fe77a1d826.Text;
+                string strDest = pathTextBox.Text;
                 showTaskbar();
-                DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
                 if (cd5a26f897182ce860e49ee5fa58f67fd)
                 {
                     strMessage = "Conversion was stopped before all pages were processed.";
-                    diaRes1 = TopMostMessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3);
+                    diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
                 }
                 if (Directory.Exists(strDest))
                 {
@@ -437,7 +437,7 @@ namespace DOCXMigrator
             newVal = index != -1 ? strTemp.Substring(0, index) : strTemp;
             return newVal;
         }
-        private void MainWindow_Closing(object Sender1, FormClosingEventArgs e)
+        private void OnMainWindowFormClosing(object Sender1, FormClosingEventArgs e)
         {
             string strMessage;
             MessageBoxButtons messageBoxButtons2;
@@ -448,14 +448,14 @@ namespace DOCXMigrator
                     c360c74617bb538fb31b767d46c26f890.Suspend();
                     strMessage = "Process is running. Click on Cancel button to halt it.";
                     messageBoxButtons2 = MessageBoxButtons.OK;
-                    DialogResult dialogResult = MessageBox.Show(strMessage, cdb378be6ebf868ad9996f44391ca2bd3, messageBoxButtons2, MessageBoxIcon.Exclamation);
+                    DialogResult dialogResult = MessageBox.Show(strMessage, strCaption, messageBoxButtons2, MessageBoxIcon.Exclamation);
                     c360c74617bb538fb31b767d46c26f890.Resume();
                     e.Cancel = true;
                     return;
                 }
                 string strTemp1 = "Are you sure you want to close the application?";
                 MessageBoxButtons messageBoxButtons1 = MessageBoxButtons.YesNo;
-                DialogResult dialogResult1 = MessageBox.Show(strTemp1, cdb378be6ebf868ad9996f44391ca2bd3, messageBoxButtons1, MessageBoxIcon.Question);
+                DialogResult dialogResult1 = MessageBox.Show(strTemp1, strCaption, messageBoxButtons1, MessageBoxIcon.Question);
                 if (dialogResult1 == DialogResult.Yes)
                 {
                     Process.GetCurrentProcess().Kill();
@@ -476,30 +476,30 @@ namespace DOCXMigrator
         private void label5_Click(object Sender, EventArgs e)
         {
         }
-        private void chkDesktop_CheckedChanged(Object eventSender, EventArgs eventArgs)
+        private void OnOffice365CheckChanged(Object eventSender, EventArgs eventArgs)
         {
-            if (this.c4b6730e7b1855eda22303104d1fb13c4.Visible)
+            if (this.office365CheckBox.Visible)
             {
-                if (c4b6730e7b1855eda22303104d1fb13c4.Checked == true)
+                if (office365CheckBox.Checked == true)
                 {
                     int intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                     if (intIndex != -1)
                     {
-                        cb1c9e516a5257f111ac123fe77a1d826.Text = strSourceDirectory.Substring(0, intIndex);
+                        pathTextBox.Text = strSourceDirectory.Substring(0, intIndex);
                     }
                     else
-                        cb1c9e516a5257f111ac123fe77a1d826.Text = strSourceDirectory;
+                        pathTextBox.Text = strSourceDirectory;
                     caf9ac7c9097b0c4aca89a0b660178e75 = "True";
-                    c05717224d49b205e49385ababc4e4d96.Enabled = false;
+                    migrateButton.Enabled = false;
                 }
                 else
                 {
                     string strDateTime = DateTime.Now.ToString("d-MMM-yyyy HH-mm-ss");
                     string strDesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     strDesktopPath = strDesktopPath + "\\DOCXMigrator " + strDateTime;
-                    cb1c9e516a5257f111ac123fe77a1d826.Text = strDesktopPath;
+                    pathTextBox.Text = strDesktopPath;
                     caf9ac7c9097b0c4aca89a0b660178e75 = "True";
-                    c05717224d49b205e49385ababc4e4d96.Enabled = true;
+                    migrateButton.Enabled = true;
                 }
             }
         }
@@ -522,47 +522,48 @@ namespace DOCXMigrator
         {
             Process.Start(new ProcessStartInfo("http://www.vendor.example/"));
         }
-        private void btnBrowse_Click(object Sender, EventArgs e)
+        private void OnFileBtnClick(object Sender, EventArgs e)
         {
             try
             {
-                DialogResult dialogResult = cec7e3d7a23c6ce37b1f0d0e29789b125.ShowDialog();
+                DialogResult dialogResult = openFilesDialog.ShowDialog();
                 if (dialogResult != DialogResult.Cancel)
                 {
                     c421c86b4946e97bedfb32b4ae8c9a578 = true;
-                    string[] strFileList = cec7e3d7a23c6ce37b1f0d0e29789b125.FileNames;
+                    string[] strFileList = openFilesDialog.FileNames;
                     int intCnt = strFileList.Length;
                     if (intCnt > 0)
                     {
-                        int intIndex = strFileList[0].ToString().LastIndexOf('\\');
+                        int intIndex = strFileList[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
                         if (intIndex != -1)
                         {
                             string strInputDir = strFileList[0].Substring(0, intIndex);
-                            cfffef64ae6c2684399873c9ba47cd814.Text = strInputDir;
+                            selectedPathTextBox.Text = strInputDir;
+                            LoadFolderTree();
                         }
                     }
                 }
             }
             catch
             {
-                c904dff00289a985b6c146ab7e29d9b41.Visible = false;
+                progressGroupBox.Visible = false;
             }
         }
 
         public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
-            this.ca7bb2cc072db714ded5ce5d7aa0199c4.Text = strSource + " Loading please wait...";
-            if (ce60b05829b28ddb15324ec8dc74b85b0.Nodes.Count == 0)
+            this.progressLabel.Text = strSource + " Loading please wait...";
+            if (folderTreeView.Nodes.Count == 0)
             {
-                c538a09816f9f79bb5be2f45944844c92 = ce60b05829b28ddb15324ec8dc74b85b0.Nodes.Add(strSource, strSource, iImage, yImage);
-                ce60b05829b28ddb15324ec8dc74b85b0.SelectedNode = ce60b05829b28ddb15324ec8dc74b85b0.Nodes[0];
-                bool result1 = ce60b05829b28ddb15324ec8dc74b85b0.Focus();
+                c538a09816f9f79bb5be2f45944844c92 = folderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
+                folderTreeView.SelectedNode = folderTreeView.Nodes[0];
+                bool result1 = folderTreeView.Focus();
             } 
             else
             {
                 c538a09816f9f79bb5be2f45944844c92 = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
             }
-            ce60b05829b28ddb15324ec8dc74b85b0.ExpandAll();
+            folderTreeView.ExpandAll();
         }
 
         private void ShowPath(string strPath2, TreeNode treeNode)
@@ -578,13 +579,13 @@ namespace DOCXMigrator
                     if (strTemp.ToLower().EndsWith(".docx") || strTemp.ToLower().EndsWith(".doc"))
                     {
                         string strFileName = string.Empty;
-                        int intIndex = strTemp.ToString().LastIndexOf('\\');
+                        int intIndex = strTemp.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                         if (intIndex != -1)
                         {
                             strFileName = strTemp.ToString().Substring(intIndex + 1);
                         }
 
-                        ce60b05829b28ddb15324ec8dc74b85b0.Invoke(new Add(Add1), new object[] { treeNode, strFileName, 23, 23 });
+                        folderTreeView.Invoke(new Add(Add1), new object[] { treeNode, strFileName, 23, 23 });
                         TreeNode nodeSourceDoc = c538a09816f9f79bb5be2f45944844c92;
                     }
                 }
@@ -595,7 +596,7 @@ namespace DOCXMigrator
                     if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
                     strTemp = strPath12[index];
                     string strDirName = string.Empty;
-                    int intIndex = strTemp.ToString().LastIndexOf('\\');
+                    int intIndex = strTemp.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                     if (intIndex != -1)
                     {
                         strDirName = strTemp.ToString().Substring(intIndex + 1);
@@ -619,7 +620,7 @@ namespace DOCXMigrator
                             }
                             if (blnWordFile)
                             {
-                                ce60b05829b28ddb15324ec8dc74b85b0.Invoke(new Add(Add1), new object[] { treeNode, strDirName, 2, 2 });
+                                folderTreeView.Invoke(new Add(Add1), new object[] { treeNode, strDirName, 2, 2 });
                                 TreeNode nodeSourceTemp = c538a09816f9f79bb5be2f45944844c92;
                                 ShowPath(strTemp, nodeSourceTemp);
                             }

@@ -96,9 +96,9 @@ namespace DOCXMigrator
                             MailMessage msg_eml = Aspose.Email.MailMessage.Load(path2);
                             try
                             {
-                                if (checkBox_date.Checked)
+                                if (mergeCheckBox.Checked)
                                 {
-                                    msg_eml.Date = dateTimePicker1.Value;
+                                    msg_eml.Date = dateTimePicker.Value;
                                 }
                                 else
                                 {
@@ -108,8 +108,8 @@ namespace DOCXMigrator
                             catch { }
                             try
                             {
-                                if (textBox_from.Text.ToString().Length > 0)
-                                    msg_eml.From = textBox_from.Text;
+                                if (optionTextBox.Text.ToString().Length > 0)
+                                    msg_eml.From = optionTextBox.Text;
                             }
                             catch { }
                             string path3 = folderPath + "\\output\\" + subject + ".eml";
@@ -147,9 +147,9 @@ namespace DOCXMigrator
                         {
                             try
                             {
-                                if (checkBox_date.Checked)
+                                if (mergeCheckBox.Checked)
                                 {
-                                    msg.ClientSubmitTime = dateTimePicker1.Value;
+                                    msg.ClientSubmitTime = dateTimePicker.Value;
                                 }
                                 else
                                 {
@@ -157,7 +157,7 @@ namespace DOCXMigrator
                                 }
                             }
                             catch { }
-                            msg.Subject = textBox_from.Text;
+                            msg.Subject = optionTextBox.Text;
                             string path3 = folderPath + "\\output\\" + subject + ".msg";
                             msg.Save(path3);
                         }
@@ -194,9 +194,9 @@ namespace DOCXMigrator
                             MailMessage msg_eml = Aspose.Email.MailMessage.Load(path2);
                             try
                             {
-                                if (checkBox_date.Checked)
+                                if (mergeCheckBox.Checked)
                                 {
-                                    msg_eml.Date = dateTimePicker1.Value;
+                                    msg_eml.Date = dateTimePicker.Value;
                                 }
                                 else
                                 {
@@ -206,8 +206,8 @@ namespace DOCXMigrator
                             catch { }
                             try
                             {
-                                if (textBox_from.Text.ToString().Length > 0)
-                                    msg_eml.From = textBox_from.Text;
+                                if (optionTextBox.Text.ToString().Length > 0)
+                                    msg_eml.From = optionTextBox.Text;
                             }
                             catch { }
                             MapiMessage msgBody = MapiMessage.FromMailMessage(msg_eml);
@@ -394,7 +394,7 @@ namespace DOCXMigrator
             }
             catch(Exception ex)
             {
-                DialogResult dialogresult1 = MessageBox.Show(ex.Message, strAppName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                DialogResult dialogresult1 = MessageBox.Show(ex.Message, strCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 

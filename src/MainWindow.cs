@@ -526,6 +526,7 @@ namespace DOCXMigrator
             folderTreeView.DrawNode += new System.Windows.Forms.DrawTreeNodeEventHandler(this.OnTreeViewDrawNode);
             folderTreeView.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.OnTreeViewAfterSelect);
             treeImageList.ImageStream = (System.Windows.Forms.ImageListStreamer)resources.GetObject(StringTable.Get(4234));
+            treeImageList.Images.AddStrip(new System.Drawing.Bitmap(384, 16));
             treeImageList.TransparentColor = System.Drawing.Color.Transparent;
             treeImageList.Images.SetKeyName(0, StringTable.Get(4285));
             treeImageList.Images.SetKeyName(1, StringTable.Get(4310));
