@@ -362,7 +362,9 @@ namespace Aspose.Words
             {
                 graphics.Clear(Color.White);
                 graphics.DrawString(string.Join("\n", page), font, Brushes.Black, new RectangleF(72, 72, 650, 980));
-                bitmap.Save(fileName, imageFormats[saveFormat - SaveFormat.Png]);
+                //Through a managed stream, so that MONO_IOMAP maps the path as for every other file.
+                using (FileStream stream = File.Create(fileName))
+                    bitmap.Save(stream, imageFormats[saveFormat - SaveFormat.Png]);
             }
         }
     }
