@@ -156,6 +156,9 @@ namespace DOCXMigrator
             //The tree lies under the settings and shows once it holds documents.
             sourcePanel.Controls.SetChildIndex(folderTreeView, 2);
             folderTreeView.Visible = false;
+            //Mono stacks these children in reverse: raise each again, the first on top as on Windows.
+            foreach (Control panel in new Control[] { convertTabPage, sourcePanel })
+                for (int i = 0; i < panel.Controls.Count; i++) panel.Controls[panel.Controls.Count - 1].BringToFront();
         }
 
         private void OnSelectFolderMenuClick(object sender, EventArgs e)
