@@ -164,6 +164,7 @@ namespace DOCXMigrator
         private void OnSelectFolderMenuClick(object sender, EventArgs e)
         {
             settingsPanel.Visible = false;
+            folderTreeView.Visible = false;
         }
 
         private void OnPreviewBtnClick(object sender, EventArgs e)
@@ -475,11 +476,15 @@ namespace DOCXMigrator
 
     /// <summary>
     /// A message box whose owner is a top-most form, so that it shows over the other windows.
+    /// It shows on the thread of the program's window, as Mono's drawing is not safe from two threads at once.
     /// </summary>
     internal static class TopMostMessageBox
     {
         public static DialogResult Show(string message, string title)
         {
+            Form window = Application.OpenForms[0];
+            if (window.InvokeRequired)
+                return (DialogResult)window.Invoke(new Func<string, string, DialogResult>(Show), message, title);
             using (Form topmostForm = new Form())
             {
                 topmostForm.Size = new Size(1, 1);

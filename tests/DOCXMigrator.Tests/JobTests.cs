@@ -56,7 +56,14 @@ namespace DOCXMigrator.Tests
                 Assert.Equal(new[] { "Report.docx", "Sub" }, root.Nodes.Cast<TreeNode>().Select(node => node.Text));
                 Assert.Equal(23, root.Nodes[0].ImageIndex);
                 Assert.Equal("Letter.docx", root.Nodes[1].Nodes.Cast<TreeNode>().Single().Text);
+                host.Get<Button>("selectFolderButton").PerformClick();
+                Assert.False(tree.Visible);
+                foreach (Button button in new[] { host.Get<Button>("emlButton"), host.Get<Button>("fileButton") })
+                    Assert.Same(button, button.Parent.GetChildAtPoint(button.Location + new System.Drawing.Size(5, 5), GetChildAtPointSkip.Invisible));
             });
+            string second = Path.GetDirectoryName(host.MakeDocument("second/Other.docx", "Other text"));
+            host.LoadTree(second);
+            host.Ui(() => Assert.Equal(new[] { second, "Other.docx" }, new[] { tree.Nodes[0].Text, tree.Nodes[0].Nodes[0].Text }));
         }
 
         [Fact]
