@@ -51,6 +51,8 @@ namespace DOCXMigrator.Tests
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
             ready.WaitOne();
+            //Ends the message loop before the test domain unloads, as Mono's unload of a running window thread corrupts memory.
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => control.Invoke((MethodInvoker)Application.ExitThread);
             new Thread(AnswerMessageBoxes) { IsBackground = true }.Start();
             return control;
         }
@@ -179,7 +181,7 @@ namespace DOCXMigrator.Tests
 
         public void Dispose()
         {
-            Ui(() => Window.Hide());
+            Ui(() => Window.Dispose());
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }
