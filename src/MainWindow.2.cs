@@ -331,7 +331,8 @@ namespace DOCXMigrator
                                 else
                                 {
                                     strSourceDirectory = srcMboxFiles[i].ToString().Substring(0, 3);
-                                    iPathLength = strSourceDirectory.Length;
+                                    //The drive root ends in its separator, where the relative path begins.
+                                    iPathLength = strSourceDirectory.Length - 1;
                                 }
                             }
 
@@ -351,17 +352,17 @@ namespace DOCXMigrator
                             strRootFolderName = strSourceDirectory.ToString().Substring(iIndexBegin + 1);
                             try
                             {
-                                newFolderInfo = pst.CreatePredefinedFolder(strRootFolderName, StandardIpmFolder.Appointments);
+                                newFolderInfo = pst.CreatePredefinedFolder(strRootFolderName, StandardIpmFolder.Inbox);
                             }
                             catch
                             {
-                                newFolderInfo = pst.GetPredefinedFolder(StandardIpmFolder.Appointments);
+                                newFolderInfo = pst.GetPredefinedFolder(StandardIpmFolder.Inbox);
                             }
 
                         }
                         else
                         {
-                            newFolderInfo = pst.CreatePredefinedFolder("CalsaRen-Email", StandardIpmFolder.Appointments);
+                            newFolderInfo = pst.CreatePredefinedFolder("CalsaRen-Email", StandardIpmFolder.Inbox);
                         }
 
                         //Create the right directories before writing.
@@ -421,9 +422,9 @@ namespace DOCXMigrator
 
                         ReadFolderStructure(iIterator, m_conversionChoice, newFolderInfo, string.Empty, srcMboxFiles[i].ToString(), string.Empty);
                     }
-                    catch
+                    catch (Exception ex)
                     {
-
+                        TopMostMessageBox.Show(ex.Message, strCaption);
                     }
 
                 }

@@ -129,7 +129,7 @@ namespace DOCXMigrator
                             intDirID = index;
                         ReadFolderStructure(intDirID, 2, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
-                    catch { }
+                    catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
                 string strMessage = string.Empty;
                 if (bClosing)
@@ -267,7 +267,7 @@ namespace DOCXMigrator
                             intDirID = index;
                         ReadFolderStructure(intDirID, 1, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
-                    catch { }
+                    catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
                 string strMessage = string.Empty;
                 if (bClosing)
@@ -403,7 +403,7 @@ namespace DOCXMigrator
                             intDirID = index;
                         ReadFolderStructure(intDirID, m_conversionChoice, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
-                    catch { }
+                    catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
                 string strMessage = string.Empty;
                 if (bClosing)

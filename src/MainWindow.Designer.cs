@@ -38,7 +38,7 @@ namespace DOCXMigrator
                 printcount(num);
                 if (iSavingType == 0)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".DOC";
+                    string path = folderPath + "\\output\\" + subject + ".pdf";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     doc.Save(path, SaveFormat.Pdf);
@@ -55,11 +55,11 @@ namespace DOCXMigrator
                     string path = folderPath + "\\output\\" + subject + ".MHTML";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
-                    doc.Save(path, SaveFormat.Html);
+                    doc.Save(path, SaveFormat.Mhtml);
                 }
                 else if (iSavingType == 3)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".pdf";
+                    string path = folderPath + "\\output\\" + subject + ".txt";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     doc.Save(path, SaveFormat.Text);
@@ -79,7 +79,7 @@ namespace DOCXMigrator
                         Aspose.Words.Document doc = new Document(strTreePath);
                         doc.Save(path, SaveFormat.Rtf);
                     }
-                    catch { }
+                    catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                     if (File.Exists(path))
                     {
                         sr = new StreamReader(path, Encoding.UTF8);
@@ -131,7 +131,7 @@ namespace DOCXMigrator
                         Aspose.Words.Document doc = new Document(strTreePath);
                         doc.Save(path, SaveFormat.Rtf);
                     }
-                    catch { }
+                    catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                     if (File.Exists(path))
                     {
                         sr = new StreamReader(path, Encoding.UTF8);
@@ -157,7 +157,8 @@ namespace DOCXMigrator
                                 }
                             }
                             catch { }
-                            msg.Subject = optionTextBox.Text;
+                            if (optionTextBox.Text.ToString().Length > 0)
+                                msg.SenderEmailAddress = optionTextBox.Text;
                             string path3 = folderPath + "\\output\\" + subject + ".msg";
                             msg.Save(path3);
                         }
@@ -177,7 +178,7 @@ namespace DOCXMigrator
                         Aspose.Words.Document doc = new Document(strTreePath);
                         doc.Save(path, SaveFormat.Rtf);
                     }
-                    catch { }
+                    catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                     if (File.Exists(path))
                     {
                         sr = new StreamReader(path, Encoding.UTF8);
@@ -233,32 +234,32 @@ namespace DOCXMigrator
                     string path = folderPath + "\\output\\" + subject + ".PS";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
-                    doc.Save(path, SaveFormat.Mhtml);
+                    doc.Save(path, SaveFormat.Ps);
                 }
                 else if (iSavingType == 10)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".latex";
+                    string path = folderPath + "\\output\\" + subject + ".emf";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     doc.Save(path, SaveFormat.Emf);
                 }
                 else if (iSavingType == 11)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".TEX";
+                    string path = folderPath + "\\output\\" + subject + ".epub";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     doc.Save(path, SaveFormat.Epub);
                 }
                 else if (iSavingType == 12)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".XML";
+                    string path = folderPath + "\\output\\" + subject + ".oxps";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     doc.Save(path, SaveFormat.OpenXps);
                 }
                 else if (iSavingType == 13)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".png";
+                    string path = folderPath + "\\output\\" + subject + ".jpeg";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
@@ -278,7 +279,7 @@ namespace DOCXMigrator
                 }
                 else if (iSavingType == 14)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".jpeg";
+                    string path = folderPath + "\\output\\" + subject + ".gif";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
@@ -298,7 +299,7 @@ namespace DOCXMigrator
                 }
                 else if (iSavingType == 15)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".jpg";
+                    string path = folderPath + "\\output\\" + subject + ".bmp";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
@@ -318,7 +319,7 @@ namespace DOCXMigrator
                 }
                 else if (iSavingType == 16)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".gif";
+                    string path = folderPath + "\\output\\" + subject + ".png";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
@@ -338,7 +339,7 @@ namespace DOCXMigrator
                 }
                 else if (iSavingType == 17)
                 {
-                    string path = folderPath + "\\output\\" + subject + ".ODT";
+                    string path = folderPath + "\\output\\" + subject + ".tiff";
                     Aspose.Words.Document doc = new Document(strTreePath);
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     doc.Save(path, SaveFormat.Tiff);
@@ -380,7 +381,7 @@ namespace DOCXMigrator
                     {
                         OoxmlSaveOptions saveOptions = new OoxmlSaveOptions();
                         saveOptions.Compliance = OoxmlCompliance.Iso29500_2008_Strict;
-                        saveOptions.SaveFormat = SaveFormat.Odt;
+                        saveOptions.SaveFormat = SaveFormat.Docm;
 
                         if (isWatermark) insertWatermark(doc, "Aspose");
                         doc.Save(path, saveOptions);
@@ -388,7 +389,7 @@ namespace DOCXMigrator
                     catch (Exception)
                     {
                         if (isWatermark) insertWatermark(doc, "Aspose");
-                        doc.Save(path, SaveFormat.Odt);
+                        doc.Save(path, SaveFormat.Docm);
                     }
                 }
             }

@@ -1,9 +1,9 @@
 // Stand-in for Aspose.Email, which needs a paid licence and is not used here: a small replacement of just the
 // members that DOCXMigrator calls. A .msg is read with MsgReader and written with MsgKit, an .eml is written with
 // MimeKit, and a message's RTF body is turned into text through RtfPipe. No served package writes the PST format:
-// PersonalStorage is a plain stand-in that writes, at the PST's path, a text listing of its folders and of each
-// message's subject, date, sender and body text. License.SetLicense always refuses: the program runs as the
-// evaluation copy.
+// PersonalStorage is a plain stand-in that writes, at the PST's path, a text listing of its folders (with the kind
+// of a predefined one) and of each message's subject, date, sender and body text. License.SetLicense always
+// refuses: the program runs as the evaluation copy.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -51,7 +51,7 @@ namespace Aspose.Email
         public static MailMessage Load(string fileName)
         {
             MapiMessage source = MapiMessage.Load(fileName);
-            return new MailMessage { Subject = source.Subject, Date = source.ClientSubmitTime, from = source.Sender, BodyRtf = source.BodyRtf };
+            return new MailMessage { Subject = source.Subject, Date = source.ClientSubmitTime, from = source.SenderEmailAddress, BodyRtf = source.BodyRtf };
         }
 
         public void Save(string fileName, SaveOptions saveOptions)
@@ -77,8 +77,9 @@ namespace Aspose.Email.Mapi
 
     public class MapiMessage
     {
-        internal string Sender = string.Empty;
         private MapiMessageFlags flags;
+
+        public string SenderEmailAddress { get; set; } = string.Empty;
 
         public string Subject { get; set; }
 
@@ -100,14 +101,14 @@ namespace Aspose.Email.Mapi
                     Subject = source.Subject ?? string.Empty,
                     BodyRtf = source.BodyRtf,
                     ClientSubmitTime = source.SentOn.HasValue ? source.SentOn.Value.DateTime : DateTime.MinValue,
-                    Sender = source.Sender == null ? string.Empty : source.Sender.Email ?? string.Empty
+                    SenderEmailAddress = source.Sender == null ? string.Empty : source.Sender.Email ?? string.Empty
                 };
             }
         }
 
         public static MapiMessage FromMailMessage(MailMessage message)
         {
-            return new MapiMessage { Subject = message.Subject, BodyRtf = message.BodyRtf, ClientSubmitTime = message.Date, Sender = message.From };
+            return new MapiMessage { Subject = message.Subject, BodyRtf = message.BodyRtf, ClientSubmitTime = message.Date, SenderEmailAddress = message.From };
         }
 
         /// <summary>
@@ -116,7 +117,7 @@ namespace Aspose.Email.Mapi
         public void Save(string fileName)
         {
             bool draft = (flags & MapiMessageFlags.MSGFLAG_SUBMIT) == 0;
-            using (MsgKit.Email email = new MsgKit.Email(new MsgKit.Sender(Sender, Sender), Subject, draft))
+            using (MsgKit.Email email = new MsgKit.Email(new MsgKit.Sender(SenderEmailAddress, SenderEmailAddress), Subject, draft))
             using (FileStream stream = File.Create(fileName))
             {
                 email.BodyRtf = BodyRtf;
@@ -146,7 +147,7 @@ namespace Aspose.Email.Storage.Pst
 
     public enum StandardIpmFolder
     {
-        Appointments
+        Inbox
     }
 
     public class FolderInfo
@@ -189,12 +190,12 @@ namespace Aspose.Email.Storage.Pst
 
         internal void WriteListing(StringBuilder listing, string path)
         {
-            listing.Append("Folder: ").Append(path).AppendLine();
+            listing.Append("Folder: ").Append(path).Append(FolderType.HasValue ? " [" + FolderType + "]" : string.Empty).AppendLine();
             foreach (MapiMessage message in Messages)
             {
                 listing.Append("  Message: ").Append(message.Subject).AppendLine();
                 listing.Append("    Date: ").Append(message.ClientSubmitTime.ToString("yyyy-MM-dd HH:mm:ss")).AppendLine();
-                listing.Append("    Sender: ").Append(message.Sender).AppendLine();
+                listing.Append("    Sender: ").Append(message.SenderEmailAddress).AppendLine();
                 listing.Append("    Body: ").Append(MapiMessage.RtfToText(message.BodyRtf).Replace("\n", "\n          ")).AppendLine();
             }
             foreach (FolderInfo folder in SubFolders)

@@ -1,9 +1,9 @@
 // Stand-in for Aspose.Words, which needs a paid licence and is not used here: a small replacement of just the
 // members that DOCXMigrator calls. A document is read from a .docx with DocumentFormat.OpenXml (its paragraphs'
-// text and explicit page breaks) and its text is written in the format asked: plain text, an HTML page (Html and
-// Mhtml), RTF, a small PDF, a .docx, or an image a page drawn with System.Drawing. Xps, OpenXps, Emf, Epub, Doc
-// and Odt are stand-ins that get the plain text. License.SetLicense always refuses: the program runs as the
-// evaluation copy.
+// text and explicit page breaks) and its text is written in the format asked: plain text, an HTML page, that page
+// in an MHTML archive (through MimeKit), RTF, a small PDF or PostScript file, a .docx or .docm, or an image a page
+// drawn with System.Drawing. Xps, OpenXps, Emf, Epub, Doc and Odt are stand-ins that get the plain text.
+// License.SetLicense always refuses: the program runs as the evaluation copy.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -29,7 +29,7 @@ namespace Aspose.Words
 
     public enum SaveFormat
     {
-        Text, Html, Mhtml, Rtf, Pdf, Docx, Doc, Odt, Xps, OpenXps, Emf, Epub, Png, Jpeg, Gif, Bmp, Tiff
+        Text, Html, Mhtml, Rtf, Pdf, Ps, Docx, Docm, Doc, Odt, Xps, OpenXps, Emf, Epub, Png, Jpeg, Gif, Bmp, Tiff
     }
 
     public enum HeaderFooterType
@@ -225,8 +225,11 @@ namespace Aspose.Words
             switch (saveFormat)
             {
                 case SaveFormat.Html:
-                case SaveFormat.Mhtml:
                     File.WriteAllText(fileName, ToHtml(pages), Encoding.UTF8);
+                    break;
+                case SaveFormat.Mhtml:
+                    MimeKit.MimeMessage archive = new MimeKit.MimeMessage { Body = new MimeKit.MultipartRelated { new MimeKit.TextPart("html") { Text = ToHtml(pages) } } };
+                    archive.WriteTo(fileName);
                     break;
                 case SaveFormat.Rtf:
                     File.WriteAllText(fileName, ToRtf(pages), Encoding.ASCII);
@@ -234,8 +237,12 @@ namespace Aspose.Words
                 case SaveFormat.Pdf:
                     File.WriteAllBytes(fileName, ToPdf(pages));
                     break;
+                case SaveFormat.Ps:
+                    File.WriteAllText(fileName, ToPostScript(pages), Encoding.GetEncoding("ISO-8859-1"));
+                    break;
                 case SaveFormat.Docx:
-                    WriteDocx(fileName, pages);
+                case SaveFormat.Docm:
+                    WriteDocx(fileName, pages, saveFormat == SaveFormat.Docm ? WordprocessingDocumentType.MacroEnabledDocument : WordprocessingDocumentType.Document);
                     break;
                 case SaveFormat.Png:
                 case SaveFormat.Jpeg:
@@ -300,7 +307,7 @@ namespace Aspose.Words
             {
                 StringBuilder content = new StringBuilder("BT /F1 11 Tf 14 TL 56 786 Td\n");
                 foreach (string line in pages[index].SelectMany(paragraph => Wrap(paragraph, 90)))
-                    content.Append('(').Append(line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)").Replace("\t", "    ")).Append(") Tj T*\n");
+                    content.Append('(').Append(ToStringLiteral(line)).Append(") Tj T*\n");
                 content.Append("ET");
                 objects.Add("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 612 842] /Resources << /Font << /F1 3 0 R >> >> /Contents " + (5 + 2 * index) + " 0 R >>");
                 objects.Add("<< /Length " + latin1.GetByteCount(content.ToString()) + " >>\nstream\n" + content + "\nendstream");
@@ -321,6 +328,31 @@ namespace Aspose.Words
             return latin1.GetBytes(pdf.ToString());
         }
 
+        private static string ToPostScript(List<List<string>> pages)
+        {
+            StringBuilder ps = new StringBuilder("%!PS-Adobe-3.0\n%%Pages: " + pages.Count + "\n");
+            foreach (List<string> page in pages)
+            {
+                ps.Append("/Helvetica findfont 11 scalefont setfont\n");
+                int y = 786;
+                foreach (string line in page.SelectMany(paragraph => Wrap(paragraph, 90)))
+                {
+                    ps.Append("56 ").Append(y).Append(" moveto (").Append(ToStringLiteral(line)).Append(") show\n");
+                    y -= 14;
+                }
+                ps.Append("showpage\n");
+            }
+            return ps.Append("%%EOF\n").ToString();
+        }
+
+        /// <summary>
+        /// The line as the text of a string in PDF and PostScript, which write strings alike.
+        /// </summary>
+        private static string ToStringLiteral(string line)
+        {
+            return line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)").Replace("\t", "    ");
+        }
+
         private static IEnumerable<string> Wrap(string paragraph, int width)
         {
             string line = string.Empty;
@@ -337,9 +369,9 @@ namespace Aspose.Words
             yield return line;
         }
 
-        private static void WriteDocx(string fileName, List<List<string>> pages)
+        private static void WriteDocx(string fileName, List<List<string>> pages, WordprocessingDocumentType documentType)
         {
-            using (WordprocessingDocument package = WordprocessingDocument.Create(fileName, WordprocessingDocumentType.Document))
+            using (WordprocessingDocument package = WordprocessingDocument.Create(fileName, documentType))
             {
                 W.Body body = new W.Body();
                 for (int index = 0; index < pages.Count; index++)

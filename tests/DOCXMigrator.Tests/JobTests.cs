@@ -103,19 +103,19 @@ namespace DOCXMigrator.Tests
         }
 
         [Theory]
-        [InlineData(0, ".DOC", "%PDF")]
+        [InlineData(0, ".pdf", "%PDF")]
         [InlineData(1, ".HTML", "<!DOCTYPE html>")]
-        [InlineData(2, ".MHTML", "<!DOCTYPE html>")]
-        [InlineData(3, ".pdf", "Hello report")]
+        [InlineData(2, ".MHTML", "From:")]
+        [InlineData(3, ".txt", "Hello report")]
         [InlineData(4, ".RTF", "{\\rtf1")]
         [InlineData(8, ".XPS", "Hello report")]
-        [InlineData(9, ".PS", "<!DOCTYPE html>")]
-        [InlineData(10, ".latex", "Hello report")]
-        [InlineData(11, ".TEX", "Hello report")]
-        [InlineData(12, ".XML", "Hello report")]
-        [InlineData(17, ".ODT", "II*")]
+        [InlineData(9, ".PS", "%!PS")]
+        [InlineData(10, ".emf", "Hello report")]
+        [InlineData(11, ".epub", "Hello report")]
+        [InlineData(12, ".oxps", "Hello report")]
+        [InlineData(17, ".tiff", "II*")]
         [InlineData(18, ".doc9", "Hello report")]
-        [InlineData(20, ".docm", "Hello report")]
+        [InlineData(20, ".docm", "PK")]
         public void Convert_WritesEachDocumentInTheChosenFormat(int conversion, string extension, string start)
         {
             host.Convert(source, conversion, output);
@@ -141,15 +141,19 @@ namespace DOCXMigrator.Tests
             Assert.False(host.Get<GroupBox>("progressGroupBox").Visible);
         }
 
-        [Fact]
-        public void ConvertToImages_WritesOneImageAPageForLongerDocuments()
+        [Theory]
+        [InlineData(13, ".jpeg", new byte[] { 0xFF, 0xD8 })]
+        [InlineData(14, ".gif", new byte[] { 0x47, 0x49 })]
+        [InlineData(15, ".bmp", new byte[] { 0x42, 0x4D })]
+        [InlineData(16, ".png", new byte[] { 0x89, 0x50 })]
+        public void ConvertToImages_WritesOneImageAPageForLongerDocuments(int conversion, string extension, byte[] start)
         {
-            host.Convert(source, 13, output);
+            host.Convert(source, conversion, output);
             host.WaitForMessage("COMPLETED");
             host.WaitForEnd();
-            foreach (string name in new[] { "Report.png", "Letter_1.jpeg", "Letter_2.jpeg" })
-                Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(Output(name)).Take(2));
-            Assert.False(File.Exists(Output("Letter.png")));
+            foreach (string name in new[] { "Report", "Letter_1", "Letter_2" })
+                Assert.Equal(start, File.ReadAllBytes(Output(name + extension)).Take(2));
+            Assert.False(File.Exists(Output("Letter" + extension)));
         }
 
         [Fact]
@@ -173,13 +177,18 @@ namespace DOCXMigrator.Tests
         }
 
         [Fact]
-        public void ConvertToMsg_WritesAnOutlookMessage()
+        public void ConvertToMsg_WritesAnOutlookMessageFromTheSender()
         {
+            host.Ui(() => host.Get<TextBox>("optionTextBox").Text = "writer@example.com");
             host.Convert(source, 6, output);
             host.WaitForMessage("COMPLETED");
             host.WaitForEnd();
             using (Storage.Message message = new Storage.Message(Output("Report.msg")))
+            {
+                Assert.Equal("Report", message.Subject);
+                Assert.Equal("writer@example.com", message.Sender.Email);
                 Assert.Contains("Hello report", message.BodyRtf);
+            }
             Assert.Equal(new[] { "Letter.msg", "Report.msg" }, Directory.GetFiles(Path.Combine(output, "output")).Select(Path.GetFileName).OrderBy(name => name));
         }
 
@@ -190,6 +199,7 @@ namespace DOCXMigrator.Tests
             host.Convert(source, 7, pst);
             Assert.StartsWith("The operation has been completed.", host.WaitForMessage("The operation"));
             string listing = File.ReadAllText(pst);
+            Assert.Contains("Folder: CalsaRen-Email [Inbox]", listing);
             Assert.Contains("Report", listing);
             Assert.Contains("Page two text", listing);
         }
@@ -207,7 +217,7 @@ namespace DOCXMigrator.Tests
             });
             host.WaitForMessage("CANCELLED");
             host.WaitForEnd();
-            Assert.False(File.Exists(Output("Letter.DOC")));
+            Assert.False(File.Exists(Output("Letter.pdf")));
         }
 
         [Fact]

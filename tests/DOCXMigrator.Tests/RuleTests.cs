@@ -30,6 +30,20 @@ namespace DOCXMigrator.Tests
         }
 
         [Fact]
+        public void AnOutputFolderThatCannotBeMade_IsReportedForEveryDocument()
+        {
+            host.MakeDocument("src/Good.docx", "Fine text");
+            host.MakeDocument("src/Sub/Letter.docx", "Dear reader");
+            string output = Path.Combine(host.Folder, "out.txt");
+            File.WriteAllText(output, "a file, not a folder");
+            //A path as Windows writes it, so that the output keeps the source's folders.
+            host.Convert(host.Folder + "\\src", 4, output);
+            host.WaitForMessage("COMPLETED");
+            host.WaitForEnd();
+            Assert.Equal(3, host.Messages.Length);
+        }
+
+        [Fact]
         public void ReadOnlyOutputFiles_AreFoundAndMadeWritable()
         {
             string file = Path.Combine(host.Folder, "sub", "locked.pdf");
