@@ -141,7 +141,7 @@ namespace DOCXMigrator
                 string strDest = pathTextBox.Text;
                 showTaskbar();
                 DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
-                if (cd5a26f897182ce860e49ee5fa58f67fd)
+                if (bStoppedEarly)
                 {
                     strMessage = "Conversion was stopped before all files were processed.";
                     diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
@@ -279,7 +279,7 @@ namespace DOCXMigrator
                 string strDest = pathTextBox.Text;
                 showTaskbar();
                 TopMostMessageBox.Show(strMessage, strCaption);
-                if (cd5a26f897182ce860e49ee5fa58f67fd)
+                if (bStoppedEarly)
                 {
                     strMessage = "Conversion was stopped before all files were processed.";
                     DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
@@ -415,7 +415,7 @@ namespace DOCXMigrator
                 string strDest = pathTextBox.Text;
                 showTaskbar();
                 DialogResult diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
-                if (cd5a26f897182ce860e49ee5fa58f67fd)
+                if (bStoppedEarly)
                 {
                     strMessage = "Conversion was stopped before all pages were processed.";
                     diaRes1 = TopMostMessageBox.Show(strMessage, strCaption);
@@ -443,13 +443,13 @@ namespace DOCXMigrator
             MessageBoxButtons messageBoxButtons2;
             try
             {
-                if (c360c74617bb538fb31b767d46c26f890 != null)
+                if (m_conversionThread != null)
                 {
-                    c360c74617bb538fb31b767d46c26f890.Suspend();
+                    m_conversionThread.Suspend();
                     strMessage = "Process is running. Click on Cancel button to halt it.";
                     messageBoxButtons2 = MessageBoxButtons.OK;
                     DialogResult dialogResult = MessageBox.Show(strMessage, strCaption, messageBoxButtons2, MessageBoxIcon.Exclamation);
-                    c360c74617bb538fb31b767d46c26f890.Resume();
+                    m_conversionThread.Resume();
                     e.Cancel = true;
                     return;
                 }
@@ -489,7 +489,7 @@ namespace DOCXMigrator
                     }
                     else
                         pathTextBox.Text = strSourceDirectory;
-                    caf9ac7c9097b0c4aca89a0b660178e75 = "True";
+                    strOutputPathChanged = "True";
                     migrateButton.Enabled = false;
                 }
                 else
@@ -498,7 +498,7 @@ namespace DOCXMigrator
                     string strDesktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     strDesktopPath = strDesktopPath + "\\DOCXMigrator " + strDateTime;
                     pathTextBox.Text = strDesktopPath;
-                    caf9ac7c9097b0c4aca89a0b660178e75 = "True";
+                    strOutputPathChanged = "True";
                     migrateButton.Enabled = true;
                 }
             }
@@ -509,7 +509,7 @@ namespace DOCXMigrator
             {
                 if (File.Exists(@"c:\\WINDOWS\\system32\\rundll32.exe"))
                 {
-                    Process p = Process.Start(@"c:\\WINDOWS\\system32\\rundll32.exe", c07f299a329dde552e38133f12c658ccc);
+                    Process p = Process.Start(@"c:\\WINDOWS\\system32\\rundll32.exe", strRunDllArguments);
                     p.WaitForExit();
                     bool blnRet1 = CheckReadOnlyExist();
                     DeleteReadOnly();
@@ -529,7 +529,7 @@ namespace DOCXMigrator
                 DialogResult dialogResult = openFilesDialog.ShowDialog();
                 if (dialogResult != DialogResult.Cancel)
                 {
-                    c421c86b4946e97bedfb32b4ae8c9a578 = true;
+                    bFilesPicked = true;
                     string[] strFileList = openFilesDialog.FileNames;
                     int intCnt = strFileList.Length;
                     if (intCnt > 0)
@@ -555,13 +555,13 @@ namespace DOCXMigrator
             this.progressLabel.Text = strSource + " Loading please wait...";
             if (folderTreeView.Nodes.Count == 0)
             {
-                c538a09816f9f79bb5be2f45944844c92 = folderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
+                nodeLastAdded = folderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
                 folderTreeView.SelectedNode = folderTreeView.Nodes[0];
                 bool result1 = folderTreeView.Focus();
             } 
             else
             {
-                c538a09816f9f79bb5be2f45944844c92 = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                nodeLastAdded = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
             }
             folderTreeView.ExpandAll();
         }
@@ -574,7 +574,7 @@ namespace DOCXMigrator
                 string[] strPath13 = Directory.GetFiles(strPath2, "*.docx", SearchOption.TopDirectoryOnly);
                 for (int index = 0; index < strPath13.Length; index++)
                 {
-                    if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
+                    if (bStopLoading) { break; }
                     strTemp = strPath13[index];
                     if (strTemp.ToLower().EndsWith(".docx") || strTemp.ToLower().EndsWith(".doc"))
                     {
@@ -586,14 +586,14 @@ namespace DOCXMigrator
                         }
 
                         folderTreeView.Invoke(new Add(Add1), new object[] { treeNode, strFileName, 23, 23 });
-                        TreeNode nodeSourceDoc = c538a09816f9f79bb5be2f45944844c92;
+                        TreeNode nodeSourceDoc = nodeLastAdded;
                     }
                 }
                 strTemp = String.Empty;
                 string[] strPath12 = Directory.GetDirectories(strPath2, "*.*", SearchOption.TopDirectoryOnly);
                 for (int index = 0; index < strPath12.Length; index++)
                 {
-                    if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
+                    if (bStopLoading) { break; }
                     strTemp = strPath12[index];
                     string strDirName = string.Empty;
                     int intIndex = strTemp.ToString().LastIndexOf(Path.DirectorySeparatorChar);
@@ -610,7 +610,7 @@ namespace DOCXMigrator
                             bool blnWordFile = false;
                             for (int i = 0; i < strFiles.Length; i++)
                             {
-                                if (cc50321385043ff3ed3e99c3d7585ae86) { break; }
+                                if (bStopLoading) { break; }
                                 string strFile = strFiles[i];
                                 if (strFile.ToLower().EndsWith(".docx") || strFile.ToLower().EndsWith(".doc"))
                                 {
@@ -621,7 +621,7 @@ namespace DOCXMigrator
                             if (blnWordFile)
                             {
                                 folderTreeView.Invoke(new Add(Add1), new object[] { treeNode, strDirName, 2, 2 });
-                                TreeNode nodeSourceTemp = c538a09816f9f79bb5be2f45944844c92;
+                                TreeNode nodeSourceTemp = nodeLastAdded;
                                 ShowPath(strTemp, nodeSourceTemp);
                             }
                         }

@@ -115,15 +115,15 @@ namespace DOCXMigrator
         private static string strTempPath;
 
         //The running conversion thread, null when none runs.
-        private Thread c360c74617bb538fb31b767d46c26f890;
-        private bool cd5a26f897182ce860e49ee5fa58f67fd;
-        private string caf9ac7c9097b0c4aca89a0b660178e75;
-        private string c07f299a329dde552e38133f12c658ccc;
-        private bool c421c86b4946e97bedfb32b4ae8c9a578;
+        private Thread m_conversionThread;
+        private bool bStoppedEarly;
+        private string strOutputPathChanged;
+        private string strRunDllArguments;
+        private bool bFilesPicked;
         //The node that Add1 added last.
-        private TreeNode c538a09816f9f79bb5be2f45944844c92;
+        private TreeNode nodeLastAdded;
         //Stops ShowPath.
-        private bool cc50321385043ff3ed3e99c3d7585ae86;
+        private bool bStopLoading;
 
         public MainWindow()
         {
@@ -186,7 +186,7 @@ namespace DOCXMigrator
         /// </summary>
         private void LoadFolderTree()
         {
-            cc50321385043ff3ed3e99c3d7585ae86 = false;
+            bStopLoading = false;
             folderTreeView.Nodes.Clear();
             srcMboxFiles.Clear();
             folderTreeView.Visible = false;
@@ -207,7 +207,7 @@ namespace DOCXMigrator
         {
             strSourceDirectory = e.Argument.ToString();
             folderTreeView.Invoke(new Add(Add1), new object[] { null, strSourceDirectory, 2, 2 });
-            ShowPath(strSourceDirectory, c538a09816f9f79bb5be2f45944844c92);
+            ShowPath(strSourceDirectory, nodeLastAdded);
             this.Invoke((MethodInvoker)delegate
             {
                 progressGroupBox.Visible = false;
@@ -284,7 +284,7 @@ namespace DOCXMigrator
             modeComboBox.Enabled = false;
             pathTextBox.Enabled = false;
             migrateButton.Enabled = false;
-            c360c74617bb538fb31b767d46c26f890 = new Thread(delegate ()
+            m_conversionThread = new Thread(delegate ()
             {
                 if (m_conversionChoice == 7)
                     RunTheThread();
@@ -292,15 +292,15 @@ namespace DOCXMigrator
                     ConvertMSG2PDF();
                 ProcessComplete();
             });
-            c360c74617bb538fb31b767d46c26f890.Start();
+            m_conversionThread.Start();
         }
 
         private void OnProcessBtnClick(object sender, EventArgs e)
         {
-            if (c360c74617bb538fb31b767d46c26f890 != null)
+            if (m_conversionThread != null)
                 bClosing = true;
             else if (backgroundWorker1.IsBusy)
-                cc50321385043ff3ed3e99c3d7585ae86 = true;
+                bStopLoading = true;
             else
                 progressGroupBox.Visible = false;
         }

@@ -81,7 +81,7 @@ namespace DOCXMigrator
                     migrateButton.Enabled = true;
                     //Clear the output path text box.
                     pathTextBox.Text = string.Empty;
-                    c360c74617bb538fb31b767d46c26f890 = null;
+                    m_conversionThread = null;
                 }
             }
             catch

@@ -233,7 +233,7 @@ namespace DOCXMigrator.Tests
                 host.Get<Button>("convertButton").PerformClick();
             });
             host.WaitForMessage("Please choose the output path");
-            Assert.Null(host.Get<Thread>("c360c74617bb538fb31b767d46c26f890"));
+            Assert.Null(host.Get<Thread>("m_conversionThread"));
         }
 
         [Fact]
@@ -244,7 +244,7 @@ namespace DOCXMigrator.Tests
             Assert.True(host.Window.Visible);
             Thread running = new Thread(() => Thread.Sleep(3000));
             running.Start();
-            host.Set("c360c74617bb538fb31b767d46c26f890", running);
+            host.Set("m_conversionThread", running);
             host.Ui(() => host.Window.Close());
             host.WaitForMessage("Process is running.");
             Assert.True(host.Window.Visible);

@@ -159,7 +159,7 @@ namespace DOCXMigrator.Tests
 
         public void WaitForEnd()
         {
-            WaitFor(() => Get<System.Threading.Thread>("c360c74617bb538fb31b767d46c26f890") == null);
+            WaitFor(() => Get<System.Threading.Thread>("m_conversionThread") == null);
         }
 
         /// <summary>
