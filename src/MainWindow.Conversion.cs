@@ -19,7 +19,7 @@ namespace DOCXMigrator
             }
             Node node = headerFooter.AppendChild(sectionPara.Clone(true));
         }
-        private void ConvertDoc2Pdf()
+        private void ConvertToMhtml()
         {
             try
             {
@@ -127,7 +127,7 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ReadFolderStructure(intDirID, 2, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ConvertDocument(intDirID, 2, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
                     catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
@@ -157,7 +157,7 @@ namespace DOCXMigrator
             }
         }
 
-        private void ConvertEML2PDF()
+        private void ConvertToHtml()
         {
             try
             {
@@ -265,7 +265,7 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ReadFolderStructure(intDirID, 1, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ConvertDocument(intDirID, 1, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
                     catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
@@ -293,7 +293,7 @@ namespace DOCXMigrator
             }
         }
 
-        private void ConvertMSG2PDF()
+        private void ConvertCheckedDocuments()
         {
             try
             {
@@ -401,7 +401,7 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ReadFolderStructure(intDirID, m_conversionChoice, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ConvertDocument(intDirID, m_conversionChoice, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
                     }
                     catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
@@ -550,7 +550,7 @@ namespace DOCXMigrator
             }
         }
 
-        public void Add1(TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void AddNode(TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
             this.progressLabel.Text = strSource + " Loading please wait...";
             if (folderTreeView.Nodes.Count == 0)
@@ -585,7 +585,7 @@ namespace DOCXMigrator
                             strFileName = strTemp.ToString().Substring(intIndex + 1);
                         }
 
-                        folderTreeView.Invoke(new Add(Add1), new object[] { treeNode, strFileName, 23, 23 });
+                        folderTreeView.Invoke(new AddNodeDelegate(AddNode), new object[] { treeNode, strFileName, 23, 23 });
                         TreeNode nodeSourceDoc = nodeLastAdded;
                     }
                 }
@@ -620,7 +620,7 @@ namespace DOCXMigrator
                             }
                             if (blnWordFile)
                             {
-                                folderTreeView.Invoke(new Add(Add1), new object[] { treeNode, strDirName, 2, 2 });
+                                folderTreeView.Invoke(new AddNodeDelegate(AddNode), new object[] { treeNode, strDirName, 2, 2 });
                                 TreeNode nodeSourceTemp = nodeLastAdded;
                                 ShowPath(strTemp, nodeSourceTemp);
                             }

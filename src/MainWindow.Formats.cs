@@ -20,7 +20,7 @@ namespace DOCXMigrator
         /// <summary>
         /// Converts the document at the given path into the selected output format
         /// </summary>
-        public void ReadFolderStructure(int num, int iSavingType, FolderInfo folderInfo_Write, string folderPath, string strTreePath, string strCurrentFolder)
+        public void ConvertDocument(int num, int iSavingType, FolderInfo folderInfo_Write, string folderPath, string strTreePath, string strCurrentFolder)
         {
             try
             {
@@ -264,7 +264,7 @@ namespace DOCXMigrator
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
                     {
-                        intPowerPoint = 2;
+                        intImageFormat = 2;
                         strTempPath = folderPath + "\\output\\" + subject;
                         ImageSaveOptions options = new ImageSaveOptions(SaveFormat.Jpeg);
                         PageRange pr = new PageRange(0, doc.PageCount - 1);
@@ -284,7 +284,7 @@ namespace DOCXMigrator
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
                     {
-                        intPowerPoint = 4;
+                        intImageFormat = 4;
                         strTempPath = folderPath + "\\output\\" + subject;
                         ImageSaveOptions options = new ImageSaveOptions(SaveFormat.Gif);
                         PageRange pr = new PageRange(0, doc.PageCount - 1);
@@ -304,7 +304,7 @@ namespace DOCXMigrator
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
                     {
-                        intPowerPoint = 3;
+                        intImageFormat = 3;
                         strTempPath = folderPath + "\\output\\" + subject;
                         ImageSaveOptions options = new ImageSaveOptions(SaveFormat.Bmp);
                         PageRange pr = new PageRange(0, doc.PageCount - 1);
@@ -324,7 +324,7 @@ namespace DOCXMigrator
                     if (isWatermark) insertWatermark(doc, "Aspose");
                     if (doc.PageCount > 1)
                     {
-                        intPowerPoint = 1;
+                        intImageFormat = 1;
                         strTempPath = folderPath + "\\output\\" + subject;
                         ImageSaveOptions options = new ImageSaveOptions(SaveFormat.Png);
                         PageRange pr = new PageRange(0, doc.PageCount - 1);

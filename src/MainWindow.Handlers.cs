@@ -12,7 +12,7 @@ namespace DOCXMigrator
 {
     public partial class MainWindow : Form
     {
-        private delegate void Add(TreeNode treeNodes, string strSource, int iImage, int yImage);
+        private delegate void AddNodeDelegate(TreeNode treeNodes, string strSource, int iImage, int yImage);
         private delegate void ProcessCompleteDelegate();
 
         private System.ComponentModel.IContainer components;
@@ -111,7 +111,7 @@ namespace DOCXMigrator
         private int m_conversionChoice;
         private int m_iNameSelection;
         private bool m_retainFolderStructure;
-        private static int intPowerPoint;
+        private static int intImageFormat;
         private static string strTempPath;
 
         //The running conversion thread, null when none runs.
@@ -120,7 +120,7 @@ namespace DOCXMigrator
         private string strOutputPathChanged;
         private string strRunDllArguments;
         private bool bFilesPicked;
-        //The node that Add1 added last.
+        //The node that AddNode added last.
         private TreeNode nodeLastAdded;
         //Stops ShowPath.
         private bool bStopLoading;
@@ -138,14 +138,14 @@ namespace DOCXMigrator
         }
 
         /// <summary>
-        /// Names each page's image after the document, with the extension of the format in intPowerPoint.
+        /// Names each page's image after the document, with the extension of the format in intImageFormat.
         /// </summary>
         private class PageSavingCallback : IPageSavingCallback
         {
             public void PageSaving(PageSavingArgs args)
             {
                 string[] strExtensions = new string[] { string.Empty, ".png", ".jpeg", ".bmp", ".gif" };
-                args.PageFileName = strTempPath + "_" + (args.PageIndex + 1).ToString() + strExtensions[intPowerPoint];
+                args.PageFileName = strTempPath + "_" + (args.PageIndex + 1).ToString() + strExtensions[intImageFormat];
             }
         }
 
@@ -206,7 +206,7 @@ namespace DOCXMigrator
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
             strSourceDirectory = e.Argument.ToString();
-            folderTreeView.Invoke(new Add(Add1), new object[] { null, strSourceDirectory, 2, 2 });
+            folderTreeView.Invoke(new AddNodeDelegate(AddNode), new object[] { null, strSourceDirectory, 2, 2 });
             ShowPath(strSourceDirectory, nodeLastAdded);
             this.Invoke((MethodInvoker)delegate
             {
@@ -287,9 +287,9 @@ namespace DOCXMigrator
             m_conversionThread = new Thread(delegate ()
             {
                 if (m_conversionChoice == 7)
-                    RunTheThread();
+                    ConvertToPst();
                 else
-                    ConvertMSG2PDF();
+                    ConvertCheckedDocuments();
                 ProcessComplete();
             });
             m_conversionThread.Start();

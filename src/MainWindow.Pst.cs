@@ -294,7 +294,7 @@ namespace DOCXMigrator
         }
 
         //Convert Files Here
-        private void RunTheThread()
+        private void ConvertToPst()
         {
             try
             {
@@ -420,7 +420,7 @@ namespace DOCXMigrator
                         else
                             iIterator = i;
 
-                        ReadFolderStructure(iIterator, m_conversionChoice, newFolderInfo, string.Empty, srcMboxFiles[i].ToString(), string.Empty);
+                        ConvertDocument(iIterator, m_conversionChoice, newFolderInfo, string.Empty, srcMboxFiles[i].ToString(), string.Empty);
                     }
                     catch (Exception ex)
                     {
