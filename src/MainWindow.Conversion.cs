@@ -26,7 +26,7 @@ namespace DOCXMigrator
                 int intPos = strSourceDirectory.Length; ;
                 string strLstDir = string.Empty;
                 int intDirID = 0;
-                for (int index = 0; index < srcMboxFiles.Count; index++)
+                for (int index = 0; index < srcDocumentFiles.Count; index++)
                 {
                     try
                     {
@@ -35,27 +35,27 @@ namespace DOCXMigrator
                         {
                             if (strFolderNameForSkip.Length == 0)
                             {
-                                int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
+                                int intPos11 = srcDocumentFiles[index].ToString().IndexOf("\\", 3);
                                 if (intPos11 != -1)
                                 {
-                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, intPos11);
+                                    strSourceDirectory = srcDocumentFiles[index].ToString().Substring(0, intPos11);
                                     intPos = strSourceDirectory.Length;
                                 }
                                 else
                                 {
-                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, 3);
+                                    strSourceDirectory = srcDocumentFiles[index].ToString().Substring(0, 3);
                                     intPos = strSourceDirectory.Length;
                                 }
                             }
                         }
                         catch { }
                         string strFileName = string.Empty;
-                        int intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        int intIndex = srcDocumentFiles[index].ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
-                            strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
+                            strFileName = srcDocumentFiles[index].ToString().Substring(intIndex + 1);
 
-                            strParentDirectoryPath = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            strParentDirectoryPath = srcDocumentFiles[index].ToString().Substring(0, intIndex);
                             string strLocalCurrentDir = strParentDirectoryPath;
                             if (strLocalCurrentDir.Length > 40)
                             {
@@ -87,7 +87,7 @@ namespace DOCXMigrator
                         else
                             strNewRootDir = pathTextBox.Text;
 
-                        string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
+                        string strgsfg = srcDocumentFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
@@ -114,10 +114,10 @@ namespace DOCXMigrator
                             }
                         }
                         string strNewDir = string.Empty;
-                        intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        intIndex = srcDocumentFiles[index].ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
-                            strNewDir = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            strNewDir = srcDocumentFiles[index].ToString().Substring(0, intIndex);
                             if (strNewDir == strLstDir || strLstDir.Length == 0)
                                 intDirID++;
                             else
@@ -127,7 +127,7 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ConvertDocument(intDirID, 2, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ConvertDocument(intDirID, 2, null, strNewRootDir, srcDocumentFiles[index].ToString(), "");
                     }
                     catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
@@ -164,7 +164,7 @@ namespace DOCXMigrator
                 int intPos = strSourceDirectory.Length;
                 string strLstDir = string.Empty;
                 int intDirID = 0;
-                for (int index = 0; index < srcMboxFiles.Count; index++)
+                for (int index = 0; index < srcDocumentFiles.Count; index++)
                 {
                     try
                     {
@@ -173,27 +173,27 @@ namespace DOCXMigrator
                         {
                             if (strFolderNameForSkip.Length == 0)
                             {
-                                int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
+                                int intPos11 = srcDocumentFiles[index].ToString().IndexOf("\\", 3);
                                 if (intPos11 != -1)
                                 {
-                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, intPos11);
+                                    strSourceDirectory = srcDocumentFiles[index].ToString().Substring(0, intPos11);
                                     intPos = strSourceDirectory.Length;
                                 }
                                 else
                                 {
-                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, 3);
+                                    strSourceDirectory = srcDocumentFiles[index].ToString().Substring(0, 3);
                                     intPos = strSourceDirectory.Length;
                                 }
                             }
                         }
                         catch { }
                         string strFileName = string.Empty;
-                        int intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        int intIndex = srcDocumentFiles[index].ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
-                            strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
+                            strFileName = srcDocumentFiles[index].ToString().Substring(intIndex + 1);
 
-                            strParentDirectoryPath = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            strParentDirectoryPath = srcDocumentFiles[index].ToString().Substring(0, intIndex);
                             string strLocalCurrentDir = strParentDirectoryPath;
                             if (strLocalCurrentDir.Length > 40)
                             {
@@ -225,7 +225,7 @@ namespace DOCXMigrator
                         else
                             strNewRootDir = pathTextBox.Text;
 
-                        string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
+                        string strgsfg = srcDocumentFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
@@ -252,10 +252,10 @@ namespace DOCXMigrator
                             }
                         }
                         string strNewDir = string.Empty;
-                        intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        intIndex = srcDocumentFiles[index].ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
-                            strNewDir = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            strNewDir = srcDocumentFiles[index].ToString().Substring(0, intIndex);
                             if (strNewDir == strLstDir || strLstDir.Length == 0)
                                 intDirID++;
                             else
@@ -265,7 +265,7 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ConvertDocument(intDirID, 1, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ConvertDocument(intDirID, 1, null, strNewRootDir, srcDocumentFiles[index].ToString(), "");
                     }
                     catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }
@@ -300,7 +300,7 @@ namespace DOCXMigrator
                 int intPos = strSourceDirectory.Length;
                 string strLstDir = string.Empty;
                 int intDirID = 0;
-                for (int index = 0; index < srcMboxFiles.Count; index++)
+                for (int index = 0; index < srcDocumentFiles.Count; index++)
                 {
                     try
                     {
@@ -309,27 +309,27 @@ namespace DOCXMigrator
                         {
                             if (strFolderNameForSkip.Length == 0)
                             {
-                                int intPos11 = srcMboxFiles[index].ToString().IndexOf("\\", 3);
+                                int intPos11 = srcDocumentFiles[index].ToString().IndexOf("\\", 3);
                                 if (intPos11 != -1)
                                 {
-                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, intPos11);
+                                    strSourceDirectory = srcDocumentFiles[index].ToString().Substring(0, intPos11);
                                     intPos = strSourceDirectory.Length;
                                 }
                                 else
                                 {
-                                    strSourceDirectory = srcMboxFiles[index].ToString().Substring(0, 3);
+                                    strSourceDirectory = srcDocumentFiles[index].ToString().Substring(0, 3);
                                     intPos = strSourceDirectory.Length;
                                 }
                             }
                         }
                         catch { }
                         string strFileName = string.Empty;
-                        int intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        int intIndex = srcDocumentFiles[index].ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
-                            strFileName = srcMboxFiles[index].ToString().Substring(intIndex + 1);
+                            strFileName = srcDocumentFiles[index].ToString().Substring(intIndex + 1);
 
-                            strParentDirectoryPath = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            strParentDirectoryPath = srcDocumentFiles[index].ToString().Substring(0, intIndex);
                             string strLocalCurrentDir = strParentDirectoryPath;
                             if (strLocalCurrentDir.Length > 40)
                             {
@@ -361,7 +361,7 @@ namespace DOCXMigrator
                         else
                             strNewRootDir = pathTextBox.Text;
 
-                        string strgsfg = srcMboxFiles[index].ToString().Substring(intPos + 1);
+                        string strgsfg = srcDocumentFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
@@ -388,10 +388,10 @@ namespace DOCXMigrator
                             }
                         }
                         string strNewDir = string.Empty;
-                        intIndex = srcMboxFiles[index].ToString().LastIndexOf('\\');
+                        intIndex = srcDocumentFiles[index].ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
-                            strNewDir = srcMboxFiles[index].ToString().Substring(0, intIndex);
+                            strNewDir = srcDocumentFiles[index].ToString().Substring(0, intIndex);
                             if (strNewDir == strLstDir || strLstDir.Length == 0)
                                 intDirID++;
                             else
@@ -401,7 +401,7 @@ namespace DOCXMigrator
                         }
                         else
                             intDirID = index;
-                        ConvertDocument(intDirID, m_conversionChoice, null, strNewRootDir, srcMboxFiles[index].ToString(), "");
+                        ConvertDocument(intDirID, m_conversionChoice, null, strNewRootDir, srcDocumentFiles[index].ToString(), "");
                     }
                     catch (Exception ex) { TopMostMessageBox.Show(ex.Message, strCaption); }
                 }

@@ -99,7 +99,7 @@ namespace DOCXMigrator
         private System.ComponentModel.BackgroundWorker backgroundWorker1;
 
         //The checked documents, by their tree path.
-        private ArrayList srcMboxFiles = new ArrayList();
+        private ArrayList srcDocumentFiles = new ArrayList();
         private string strSourceDirectory = string.Empty;
         private string strFolderNameForSkip;
         private string strParentDirectoryPath = string.Empty;
@@ -188,7 +188,7 @@ namespace DOCXMigrator
         {
             bStopLoading = false;
             folderTreeView.Nodes.Clear();
-            srcMboxFiles.Clear();
+            srcDocumentFiles.Clear();
             folderTreeView.Visible = false;
             ShowProgress();
             backgroundWorker1.RunWorkerAsync(selectedPathTextBox.Text);
@@ -220,7 +220,7 @@ namespace DOCXMigrator
             foreach (TreeNode childNode in e.Node.Nodes)
                 childNode.Checked = e.Node.Checked;
 
-            srcMboxFiles.Clear();
+            srcDocumentFiles.Clear();
             AddCheckedDocuments(folderTreeView.Nodes);
         }
 
@@ -229,7 +229,7 @@ namespace DOCXMigrator
             foreach (TreeNode treeNode in treeNodes)
             {
                 if (treeNode.Checked && treeNode.ImageIndex == 23)
-                    srcMboxFiles.Add(treeNode.FullPath);
+                    srcDocumentFiles.Add(treeNode.FullPath);
                 AddCheckedDocuments(treeNode.Nodes);
             }
         }
@@ -268,7 +268,7 @@ namespace DOCXMigrator
 
         private void OnConvertBtnClick(object sender, EventArgs e)
         {
-            if (srcMboxFiles.Count == 0)
+            if (srcDocumentFiles.Count == 0)
             {
                 MessageBox.Show("Please check the documents to convert.", strCaption);
                 return;

@@ -11,7 +11,7 @@ using Aspose.Email.Storage.Pst;
 namespace DOCXMigrator
 {
     /// <summary>
-    /// This the main window for the mbox to PST conversion control.
+    /// This is the main window of the Word document conversion.
     /// </summary>
     public partial class MainWindow : Form
     {
@@ -306,8 +306,8 @@ namespace DOCXMigrator
                 string strOldFileName = string.Empty;
                 int iIterator = 0;
 
-                //Read each mbox file in the source directory into the PersonalStorage object.
-                for (int i = 0; i < srcMboxFiles.Count; i++)
+                //Read each checked document into the PersonalStorage object.
+                for (int i = 0; i < srcDocumentFiles.Count; i++)
                 {
                     try
                     {
@@ -321,16 +321,16 @@ namespace DOCXMigrator
                         {
                             if (strFolderNameForSkip.Length == 0)
                             {
-                                int iIndex = srcMboxFiles[i].ToString().IndexOf(@":\", 3);
+                                int iIndex = srcDocumentFiles[i].ToString().IndexOf(@":\", 3);
                                 if (iIndex != -1)
                                 {
-                                    string sss = srcMboxFiles[i].ToString().Substring(0, iIndex);
+                                    string sss = srcDocumentFiles[i].ToString().Substring(0, iIndex);
                                     strSourceDirectory = sss;
                                     iPathLength = strSourceDirectory.Length;
                                 }
                                 else
                                 {
-                                    strSourceDirectory = srcMboxFiles[i].ToString().Substring(0, 3);
+                                    strSourceDirectory = srcDocumentFiles[i].ToString().Substring(0, 3);
                                     //The drive root ends in its separator, where the relative path begins.
                                     iPathLength = strSourceDirectory.Length - 1;
                                 }
@@ -366,15 +366,15 @@ namespace DOCXMigrator
                         }
 
                         //Create the right directories before writing.
-                        string strMboxFileNameWithPath = srcMboxFiles[i].ToString().Substring(iPathLength + 1);
+                        string strFileNameWithPath = srcDocumentFiles[i].ToString().Substring(iPathLength + 1);
                         iIndexBegin = strSourceDirectory.ToString().LastIndexOf(@"\");
 
                         if (iIndexBegin != -1)
                         {
-                            int iTemp = srcMboxFiles[i].ToString().LastIndexOf(@"\");
+                            int iTemp = srcDocumentFiles[i].ToString().LastIndexOf(@"\");
                             if (iTemp != -1)
                             {
-                                strParentDirectoryPath = srcMboxFiles[i].ToString().Substring(0, iTemp);
+                                strParentDirectoryPath = srcDocumentFiles[i].ToString().Substring(0, iTemp);
                                 string strTemp2 = strParentDirectoryPath;
                                 if (strTemp2.Length > 40)
                                 {
@@ -386,16 +386,16 @@ namespace DOCXMigrator
 
                             while (iIndexBegin != -1)
                             {
-                                iIndexBegin = strMboxFileNameWithPath.IndexOf(@"\");
+                                iIndexBegin = strFileNameWithPath.IndexOf(@"\");
                                 if (iIndexBegin != -1)
                                 {
-                                    string strSubFolderName = strMboxFileNameWithPath.Substring(0, iIndexBegin);
+                                    string strSubFolderName = strFileNameWithPath.Substring(0, iIndexBegin);
                                     FolderInfo mFolderInfo = newFolderInfo.GetSubFolder(strSubFolderName);
                                     if (mFolderInfo == null)
                                         newFolderInfo = newFolderInfo.AddSubFolder(strSubFolderName);
                                     else
                                         newFolderInfo = mFolderInfo;
-                                    strMboxFileNameWithPath = strMboxFileNameWithPath.Remove(0, iIndexBegin + 1);
+                                    strFileNameWithPath = strFileNameWithPath.Remove(0, iIndexBegin + 1);
                                 }
                                 else
                                 {
@@ -406,11 +406,11 @@ namespace DOCXMigrator
                         }
 
                         string strPath = string.Empty;
-                        int ilastIndex = srcMboxFiles[i].ToString().LastIndexOf(@"\");
+                        int ilastIndex = srcDocumentFiles[i].ToString().LastIndexOf(@"\");
                         if (ilastIndex != -1)
                         {
                             //Adding messages under root folder.
-                            strPath = srcMboxFiles[i].ToString().Substring(0, ilastIndex);
+                            strPath = srcDocumentFiles[i].ToString().Substring(0, ilastIndex);
                             if (strPath == strOldFileName || strOldFileName.Length == 0)
                                 iIterator++;
                             else
@@ -420,7 +420,7 @@ namespace DOCXMigrator
                         else
                             iIterator = i;
 
-                        ConvertDocument(iIterator, m_conversionChoice, newFolderInfo, string.Empty, srcMboxFiles[i].ToString(), string.Empty);
+                        ConvertDocument(iIterator, m_conversionChoice, newFolderInfo, string.Empty, srcDocumentFiles[i].ToString(), string.Empty);
                     }
                     catch (Exception ex)
                     {

@@ -71,11 +71,11 @@ namespace DOCXMigrator.Tests
         {
             TreeView tree = host.LoadTree(source);
             host.Ui(() => tree.Nodes[0].Nodes[1].Checked = true);
-            Assert.Equal(new object[] { source + "\\Sub\\Letter.docx" }, host.Get<System.Collections.ArrayList>("srcMboxFiles").ToArray());
+            Assert.Equal(new object[] { source + "\\Sub\\Letter.docx" }, host.Get<System.Collections.ArrayList>("srcDocumentFiles").ToArray());
             host.Ui(() => tree.Nodes[0].Checked = true);
-            Assert.Equal(new object[] { source + "\\Report.docx", source + "\\Sub\\Letter.docx" }, host.Get<System.Collections.ArrayList>("srcMboxFiles").ToArray());
+            Assert.Equal(new object[] { source + "\\Report.docx", source + "\\Sub\\Letter.docx" }, host.Get<System.Collections.ArrayList>("srcDocumentFiles").ToArray());
             host.Ui(() => tree.Nodes[0].Checked = false);
-            Assert.Empty(host.Get<System.Collections.ArrayList>("srcMboxFiles"));
+            Assert.Empty(host.Get<System.Collections.ArrayList>("srcDocumentFiles"));
         }
 
         [Fact]
