@@ -87,16 +87,16 @@ namespace DOCXMigrator
                         else
                             strNewRootDir = pathTextBox.Text;
 
-                        string strgsfg = srcDocumentFiles[index].ToString().Substring(intPos + 1);
+                        string strRelativePath = srcDocumentFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
                             while (intIndex != -1)
                             {
-                                intIndex = strgsfg.IndexOf('\\');
+                                intIndex = strRelativePath.IndexOf('\\');
                                 if (intIndex != -1)
                                 {
-                                    string strDir = strgsfg.Substring(0, intIndex);
+                                    string strDir = strRelativePath.Substring(0, intIndex);
                                     if (!Directory.Exists(strNewRootDir + "\\" + strDir))
                                     {
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
@@ -105,7 +105,7 @@ namespace DOCXMigrator
                                     else
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
 
-                                    strgsfg = strgsfg.Remove(0, intIndex + 1);
+                                    strRelativePath = strRelativePath.Remove(0, intIndex + 1);
                                 }
                                 else
                                 {
@@ -225,16 +225,16 @@ namespace DOCXMigrator
                         else
                             strNewRootDir = pathTextBox.Text;
 
-                        string strgsfg = srcDocumentFiles[index].ToString().Substring(intPos + 1);
+                        string strRelativePath = srcDocumentFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
                             while (intIndex != -1)
                             {
-                                intIndex = strgsfg.IndexOf('\\');
+                                intIndex = strRelativePath.IndexOf('\\');
                                 if (intIndex != -1)
                                 {
-                                    string strDir = strgsfg.Substring(0, intIndex);
+                                    string strDir = strRelativePath.Substring(0, intIndex);
                                     if (!Directory.Exists(strNewRootDir + "\\" + strDir))
                                     {
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
@@ -243,7 +243,7 @@ namespace DOCXMigrator
                                     else
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
 
-                                    strgsfg = strgsfg.Remove(0, intIndex + 1);
+                                    strRelativePath = strRelativePath.Remove(0, intIndex + 1);
                                 }
                                 else
                                 {
@@ -361,16 +361,16 @@ namespace DOCXMigrator
                         else
                             strNewRootDir = pathTextBox.Text;
 
-                        string strgsfg = srcDocumentFiles[index].ToString().Substring(intPos + 1);
+                        string strRelativePath = srcDocumentFiles[index].ToString().Substring(intPos + 1);
                         intIndex = strSourceDirectory.ToString().LastIndexOf('\\');
                         if (intIndex != -1)
                         {
                             while (intIndex != -1)
                             {
-                                intIndex = strgsfg.IndexOf('\\');
+                                intIndex = strRelativePath.IndexOf('\\');
                                 if (intIndex != -1)
                                 {
-                                    string strDir = strgsfg.Substring(0, intIndex);
+                                    string strDir = strRelativePath.Substring(0, intIndex);
                                     if (!Directory.Exists(strNewRootDir + "\\" + strDir))
                                     {
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
@@ -379,7 +379,7 @@ namespace DOCXMigrator
                                     else
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
 
-                                    strgsfg = strgsfg.Remove(0, intIndex + 1);
+                                    strRelativePath = strRelativePath.Remove(0, intIndex + 1);
                                 }
                                 else
                                 {
@@ -566,16 +566,16 @@ namespace DOCXMigrator
             folderTreeView.ExpandAll();
         }
 
-        private void ShowPath(string strPath2, TreeNode treeNode)
+        private void ShowPath(string strFolder, TreeNode treeNode)
         {
             try
             {
                 string strTemp = string.Empty;
-                string[] strPath13 = Directory.GetFiles(strPath2, "*.docx", SearchOption.TopDirectoryOnly);
-                for (int index = 0; index < strPath13.Length; index++)
+                string[] strDocuments = Directory.GetFiles(strFolder, "*.docx", SearchOption.TopDirectoryOnly);
+                for (int index = 0; index < strDocuments.Length; index++)
                 {
                     if (bStopLoading) { break; }
-                    strTemp = strPath13[index];
+                    strTemp = strDocuments[index];
                     if (strTemp.ToLower().EndsWith(".docx") || strTemp.ToLower().EndsWith(".doc"))
                     {
                         string strFileName = string.Empty;
@@ -590,11 +590,11 @@ namespace DOCXMigrator
                     }
                 }
                 strTemp = String.Empty;
-                string[] strPath12 = Directory.GetDirectories(strPath2, "*.*", SearchOption.TopDirectoryOnly);
-                for (int index = 0; index < strPath12.Length; index++)
+                string[] strSubFolders = Directory.GetDirectories(strFolder, "*.*", SearchOption.TopDirectoryOnly);
+                for (int index = 0; index < strSubFolders.Length; index++)
                 {
                     if (bStopLoading) { break; }
-                    strTemp = strPath12[index];
+                    strTemp = strSubFolders[index];
                     string strDirName = string.Empty;
                     int intIndex = strTemp.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                     if (intIndex != -1)

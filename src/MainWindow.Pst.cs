@@ -324,8 +324,7 @@ namespace DOCXMigrator
                                 int iIndex = srcDocumentFiles[i].ToString().IndexOf(@":\", 3);
                                 if (iIndex != -1)
                                 {
-                                    string sss = srcDocumentFiles[i].ToString().Substring(0, iIndex);
-                                    strSourceDirectory = sss;
+                                    strSourceDirectory = srcDocumentFiles[i].ToString().Substring(0, iIndex);
                                     iPathLength = strSourceDirectory.Length;
                                 }
                                 else
