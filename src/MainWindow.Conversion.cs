@@ -17,13 +17,13 @@ namespace DOCXMigrator
                 headerFooter = new HeaderFooter(section.Document, headerFooterType);
                 section.HeadersFooters.Add(headerFooter);
             }
-            Node node = headerFooter.AppendChild(sectionPara.Clone(true));
+            headerFooter.AppendChild(sectionPara.Clone(true));
         }
         private void ConvertToMhtml()
         {
             try
             {
-                int intPos = strSourceDirectory.Length; ;
+                int intPos = strSourceDirectory.Length;
                 string strLstDir = string.Empty;
                 int intDirID = 0;
                 for (int index = 0; index < srcDocumentFiles.Count; index++)
@@ -79,7 +79,7 @@ namespace DOCXMigrator
                                 strNewRootDir = pathTextBox.Text + "\\" + strNewRootDir;
                                 if (!Directory.Exists(strNewRootDir))
                                 {
-                                    DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                    Directory.CreateDirectory(strNewRootDir);
                                 }
                             }
                             catch { }
@@ -100,7 +100,7 @@ namespace DOCXMigrator
                                     if (!Directory.Exists(strNewRootDir + "\\" + strDir))
                                     {
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
-                                        DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                        Directory.CreateDirectory(strNewRootDir);
                                     }
                                     else
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
@@ -217,7 +217,7 @@ namespace DOCXMigrator
                                 strNewRootDir = pathTextBox.Text + "\\" + strNewRootDir;
                                 if (!Directory.Exists(strNewRootDir))
                                 {
-                                    DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                    Directory.CreateDirectory(strNewRootDir);
                                 }
                             }
                             catch { }
@@ -238,7 +238,7 @@ namespace DOCXMigrator
                                     if (!Directory.Exists(strNewRootDir + "\\" + strDir))
                                     {
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
-                                        DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                        Directory.CreateDirectory(strNewRootDir);
                                     }
                                     else
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
@@ -353,7 +353,7 @@ namespace DOCXMigrator
                                 strNewRootDir = pathTextBox.Text + "\\" + strNewRootDir;
                                 if (!Directory.Exists(strNewRootDir))
                                 {
-                                    DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                    Directory.CreateDirectory(strNewRootDir);
                                 }
                             }
                             catch { }
@@ -374,7 +374,7 @@ namespace DOCXMigrator
                                     if (!Directory.Exists(strNewRootDir + "\\" + strDir))
                                     {
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
-                                        DirectoryInfo dirInfo = (DirectoryInfo)Directory.CreateDirectory(strNewRootDir);
+                                        Directory.CreateDirectory(strNewRootDir);
                                     }
                                     else
                                         strNewRootDir = strNewRootDir + "\\" + strDir;
@@ -511,7 +511,7 @@ namespace DOCXMigrator
                 {
                     Process p = Process.Start(@"c:\\WINDOWS\\system32\\rundll32.exe", strRunDllArguments);
                     p.WaitForExit();
-                    bool blnRet1 = CheckReadOnlyExist();
+                    CheckReadOnlyExist();
                     DeleteReadOnly();
                 }
             }
@@ -557,7 +557,7 @@ namespace DOCXMigrator
             {
                 nodeLastAdded = folderTreeView.Nodes.Add(strSource, strSource, iImage, yImage);
                 folderTreeView.SelectedNode = folderTreeView.Nodes[0];
-                bool result1 = folderTreeView.Focus();
+                folderTreeView.Focus();
             } 
             else
             {
@@ -586,7 +586,6 @@ namespace DOCXMigrator
                         }
 
                         folderTreeView.Invoke(new AddNodeDelegate(AddNode), new object[] { treeNode, strFileName, 23, 23 });
-                        TreeNode nodeSourceDoc = nodeLastAdded;
                     }
                 }
                 strTemp = String.Empty;
@@ -621,8 +620,7 @@ namespace DOCXMigrator
                             if (blnWordFile)
                             {
                                 folderTreeView.Invoke(new AddNodeDelegate(AddNode), new object[] { treeNode, strDirName, 2, 2 });
-                                TreeNode nodeSourceTemp = nodeLastAdded;
-                                ShowPath(strTemp, nodeSourceTemp);
+                                ShowPath(strTemp, nodeLastAdded);
                             }
                         }
                     }

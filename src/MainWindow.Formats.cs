@@ -212,7 +212,7 @@ namespace DOCXMigrator
                             }
                             catch { }
                             MapiMessage msgBody = MapiMessage.FromMailMessage(msg_eml);
-                            string strPstFilePath = folderInfo_Write.AddMessage(msgBody);
+                            folderInfo_Write.AddMessage(msgBody);
                         }
                         try
                         {

@@ -65,7 +65,7 @@ namespace DOCXMigrator
                 if (this.progressGroupBox.InvokeRequired)
                 {
                     ProcessCompleteDelegate pcDel = new ProcessCompleteDelegate(ProcessComplete);
-                    object result = this.Invoke(pcDel, new object[] { });
+                    this.Invoke(pcDel, new object[] { });
                 }
                 else
                 {
@@ -99,16 +99,15 @@ namespace DOCXMigrator
         {
             string strDateTime;
             string strParentOutputFolderPath;
-            DirectoryInfo info;
             if (m_conversionChoice != 7)
             {
                 if (folderBrowserDialog.ShowDialog() == DialogResult.OK)
                 {
                     //Create the parent folder.
                     strDateTime = System.DateTime.Now.ToString("yyyyMMdd HHmmss");
-                    strParentOutputFolderPath = folderBrowserDialog.SelectedPath; ;
+                    strParentOutputFolderPath = folderBrowserDialog.SelectedPath;
                     strParentOutputFolderPath = strParentOutputFolderPath + "\\" + strDateTime;
-                    info = System.IO.Directory.CreateDirectory(strParentOutputFolderPath);
+                    System.IO.Directory.CreateDirectory(strParentOutputFolderPath);
                     pathTextBox.Text = strParentOutputFolderPath;
 
                     //Set the global vars.
@@ -444,8 +443,7 @@ namespace DOCXMigrator
                 int indexPath = pathTextBox.Text.LastIndexOf(@"\");
                 if (indexPath != -1)
                 {
-                    strOpenPath = pathTextBox.Text.Substring(0);
-                    strOpenPath = strOpenPath.Remove(indexPath + 1);
+                    strOpenPath = pathTextBox.Text.Remove(indexPath + 1);
                 }
 
                 ProcessComplete();
